@@ -1,0 +1,15 @@
+using System.Collections.Generic;
+using MeldaRo.Entities.DbModels;
+using MeldaRo.Entities;
+using MeldaRo.DAC;
+
+namespace MeldaRo.ReportEngine.Birt.Service
+{
+    public interface IRepositoryService
+    {
+        /// <summary>
+        /// Records the generated report and returns its new ID as a long.
+        /// </summary>
+        long SaveGeneratedReportName(Dictionary<string, string> jobData);
+    }
+}
