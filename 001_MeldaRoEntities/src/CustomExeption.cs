@@ -6,12 +6,12 @@ namespace MeldaRo.Entities
     public class CustomExeption : System.Exception
     {
 
-        public CustomExeption(int statusCode, string message)
+        public CustomExeption(int statusCode, string message) : base(message)
         {
             this.StatusCode = statusCode;
             this.Message = message;
         }
-        public CustomExeption(int statusCode, string message, string details = null)
+        public CustomExeption(int statusCode, string message, string details = null) : base(message)
         {
             this.StatusCode = statusCode;
             this.Message = message;
@@ -20,7 +20,7 @@ namespace MeldaRo.Entities
         /// <summary>
         /// Logger stays null when it is omitted, so callers can tell "not set" apart from false.
         /// </summary>
-        public CustomExeption(int statusCode, string message, string details = null,bool? logger=null)
+        public CustomExeption(int statusCode, string message, string details = null,bool? logger=null) : base(message)
         {
             this.StatusCode = statusCode;
             this.Message = message;

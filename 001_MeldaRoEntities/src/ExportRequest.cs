@@ -48,7 +48,7 @@ namespace MeldaRo.Entities
         [DataMember]
         public bool? filter_enabled { get; set; }
         [DataMember]
-        public List<TableauViewFilterModel> filter_data { get; set; }
+        public List<FilterData> filter_data { get; set; }
         [DataMember]
         public bool? sftp_enabled { get; set; }
         [DataMember]

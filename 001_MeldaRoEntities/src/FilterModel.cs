@@ -15,7 +15,7 @@ namespace MeldaRo.Entities
     [DataContract]
     public class Filters {
         [DataMember]
-        public List<FilterListObj> list { get; set; }
+        public List<FilterData> list { get; set; }
     }
 
     public class FilterData

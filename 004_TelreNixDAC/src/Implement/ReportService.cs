@@ -1,10 +1,7 @@
 using System.Data.Common;
-using System.Data.Entity;
-using System.Data.SqlClient;
 using System.Reflection;
 using Microsoft.Extensions.Configuration;
 using MeldaRo.Entities;
-using ValnoVik.Common;
 using ValnoVik.DAC.Context;
 using TelreNix.DAC.Interface;
 using MeldaRo.Entities.DbModels;
@@ -17,7 +14,6 @@ using System.Threading.Tasks;
 using System.Data;
 using System.ComponentModel.Design;
 using MeldaRo.Entities;
-using DevExpress.XtraExport.Native;
 
 namespace TelreNix.DAC.Implement
 {
@@ -267,7 +263,7 @@ namespace TelreNix.DAC.Implement
             }
             // Soft-deleted rows are excluded, so deleting the same report twice throws "Report not
             // found" the second time.
-            var reportData = _db.Reports.FirstOrDefault(x => x.id.ToString() == reportId && x.deleted == false);
+            var reportData = _db.Reports.FirstOrDefault(x => x.id == reportId && x.deleted == false);
             if (reportData == null)
             {
                 throw new CustomExeption(400, "Report not found");

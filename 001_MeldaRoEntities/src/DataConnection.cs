@@ -1,0 +1,6 @@
+namespace MeldaRo.Entities
+{
+    public class DataConnection
+    {
+    }
+}

@@ -1,0 +1,38 @@
+using MeldaRo.Entities.DbModels;
+using Microsoft.EntityFrameworkCore;
+using ValnoVik.DAC.Context;
+
+namespace MeldaRo.Tests;
+
+/// <summary>
+/// The database test.sh creates from schema.sql; each test adds the rows it needs.
+/// </summary>
+public static class Db
+{
+    public const string ConnectionString = "Host=127.0.0.1;Database=meldaro;Username=meldaro;Password=meldaro";
+
+    public static ReportDbContext Context() =>
+        new(new DbContextOptionsBuilder<ReportDbContext>().UseNpgsql(ConnectionString).Options);
+
+    public static T Add<T>(T row) where T : class
+    {
+        using var db = Context();
+        db.Add(row);
+        db.SaveChanges();
+        return row;
+    }
+
+    public static Configure Config(string image = "", long? tabConfigId = null) => Add(new Configure
+    {
+        image_data = image, view_content_url = "Sales/sheets/Overview", export_type = "1", report_name = "Daily",
+        data_source_workbook = "Sales", selected_columns = "", site_name = "", available_parameter_data = "",
+        dynamic_csv_delimiter = ",", date_format = "", frequency = "DAILY",
+        tab_config_id = tabConfigId ?? TabConfig("http://127.0.0.1:1").id,
+    });
+
+    public static tableau_config TabConfig(string server, string authType = "", bool status = false) => Add(new tableau_config
+    {
+        server = server, name = "Tableau", api_version = "3.4", username = "admin", password = "admin", status = status,
+        site_name = "", pat_token_name = "", pat_token_secrete = "", auth_type = authType,
+    });
+}
