@@ -14,6 +14,13 @@ public static class Db
     public static ReportDbContext Context() =>
         new(new DbContextOptionsBuilder<ReportDbContext>().UseNpgsql(ConnectionString).Options);
 
+    /// <summary>
+    /// The active tableau_config of the Tableau Server stand-in that test.sh starts.
+    /// </summary>
+    public const string TableauServer = "http://127.0.0.1:5101";
+    private static readonly Lazy<tableau_config> tableauStub = new(() => TabConfig(TableauServer, status: true));
+    public static tableau_config TableauStub => tableauStub.Value;
+
     public static T Add<T>(T row) where T : class
     {
         using var db = Context();

@@ -21,5 +21,10 @@ namespace TelreNix.DAC.Implement
         {
             return _dbContext.tableau_config.FirstOrDefault(x => x.id == id);
         }
+
+        public tableau_config getActiveTableauConfig()
+        {
+            return _dbContext.tableau_config.First(x => x.status);
+        }
     }
 }
