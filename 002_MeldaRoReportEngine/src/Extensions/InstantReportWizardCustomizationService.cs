@@ -1,16 +1,12 @@
 using System.Linq;
 using MeldaRo.ReportEngine.PredefinedReports;
 using DevExpress.XtraReports.Web.ReportDesigner.Services;
-using DevExpress.XtraReports.Web.ReportDesigner.Native;
 using DevExpress.XtraReports.Web.ReportDesigner;
-using DevExpress.XtraReports.Web.Services;
 using System.Drawing;
 using System.Reflection.Metadata;
 using MeldaRo.ReportEngine.CustomControls;
 using DevExpress.Drawing;
 using DevExpress.XtraReports.UI;
-using DevExpress.XtraReports.UI.CrossTab.Rendering.RuntimeData;
-using DevExpress.XtraReports.UI.CrossTab.Rendering.Data;
 using DevExpress.XtraReports.Wizards.CrossTab;
 using DevExpress.XtraReports.UI.CrossTab;
 using DevExpress.XtraPrinting;

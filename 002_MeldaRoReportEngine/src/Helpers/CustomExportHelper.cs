@@ -1,4 +1,3 @@
-using DevExpress.Export;
 using DevExpress.Spreadsheet;
 using DevExpress.XtraPrinting;
 using DevExpress.XtraReports.UI;

@@ -1,12 +1,10 @@
 using System;
-using DevExpress.Data;
 using System.Linq;
 using DevExpress.XtraReports.UI;
 using System.Drawing;
 using System.IO;
 using System.Reflection;
 using DevExpress.Drawing;
-using DevExpress.Export;
 using DevExpress.XtraPrinting;
 using DevExpress.Office.Utils;
 

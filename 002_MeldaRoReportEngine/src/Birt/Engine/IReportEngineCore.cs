@@ -21,7 +21,7 @@ namespace MeldaRo.ReportEngine.Birt.Engine
 
 
         //Compress Method
-        string CompressFile(List<string> filePaths, string zipFilePath, bool deleteInputFiles, bool encryptFile, string encryptionPassword);
+        string CompressFile(List<string> filePaths, string zipFilePath, bool deleteInputFiles, bool encryptFile, string encryptionPassword = null);
 
         /// <summary>
         /// Upload target settings come from the job data map, not from separate parameters.

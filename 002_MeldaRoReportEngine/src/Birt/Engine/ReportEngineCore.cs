@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Drawing.Drawing2D;
 using System.Linq;
-using DevExpress.Data.Filtering;
 using DevExpress.XtraReports.UI;
 using DevExpress.DataAccess.Json;
 using DevExpress.XtraReports;
@@ -30,12 +29,12 @@ namespace MeldaRo.ReportEngine.Birt.Engine
         string outputPath = String.Empty;
         private IStorageEnvironmentType _storageEnvironmentType;
         private ITableauFactoryService _tableauFactoryService;
-        private IReportService _dBReportService;
+        private TelreNix.DAC.Interface.IReportService _dBReportService;
         private List<string> currentEngineFiles = new List<string>();
         private IStorageService _storageService;
         private ICryptoOperations _cryptoOperations;
         private static long lastTimeStamp = 0;
-        public ReportEngineCore(IStorageEnvironmentType storageEnvironmentType, IReportService dBReportService, ITableauFactoryService tableauFactoryService, IStorageService storageService, ICryptoOperations cryptoOperations)
+        public ReportEngineCore(IStorageEnvironmentType storageEnvironmentType, TelreNix.DAC.Interface.IReportService dBReportService, ITableauFactoryService tableauFactoryService, IStorageService storageService, ICryptoOperations cryptoOperations)
         {
             _storageEnvironmentType = storageEnvironmentType;
             _dBReportService = dBReportService;
@@ -119,15 +118,15 @@ namespace MeldaRo.ReportEngine.Birt.Engine
                                         parameterDataSet.Add(JObject.FromObject(parametervalue));
                                     }
                                 }
-
-                                finalJsonData.Add("FilterDataSet", filterDataSet);
-                                finalJsonData.Add("ParameterDataSet", parameterDataSet);
-
-                                var newDataSource = new JsonDataSource();
-                                newDataSource.JsonSource = new CustomJsonSource(JsonConvert.SerializeObject(finalJsonData));
-                                newDataSource.Fill();
-                                DataSourceManager.ReplaceDataSource(report, report.DataSource, newDataSource);
                             }
+
+                            finalJsonData.Add("FilterDataSet", filterDataSet);
+                            finalJsonData.Add("ParameterDataSet", parameterDataSet);
+
+                            var newDataSource = new JsonDataSource();
+                            newDataSource.JsonSource = new CustomJsonSource(JsonConvert.SerializeObject(finalJsonData));
+                            newDataSource.Fill();
+                            DataSourceManager.ReplaceDataSource(report, report.DataSource, newDataSource);
 
                             if (report.AllControls<XRPictureBox>().ToList().Count > 0)
                             {
@@ -192,9 +191,9 @@ namespace MeldaRo.ReportEngine.Birt.Engine
                                 ExportReport(mainReport, data, onDemand, commentsData, tempFilePath, OutputType.html.ToString().ToLower());
                                 break;
                             case OutputType.word:
-                                tempFilePath = $"{GetFolderPath(data)}.{OutputType.word.ToString().ToLower()}";
+                                tempFilePath = $"{GetFolderPath(data)}.docx";
                                 mainReport.ExportToDocx(tempFilePath);
-                                ExportReport(mainReport, data, onDemand, commentsData, tempFilePath, OutputType.word.ToString().ToLower());
+                                ExportReport(mainReport, data, onDemand, commentsData, tempFilePath, "docx");
                                 break;
                             case OutputType.ppt:
                                 break;
@@ -288,15 +287,15 @@ namespace MeldaRo.ReportEngine.Birt.Engine
                                 parameterDataSet.Add(JObject.FromObject(parametervalue));
                             }
                         }
-
-                        finalJsonData.Add("FilterDataSet", filterDataSet);
-                        finalJsonData.Add("ParameterDataSet", parameterDataSet);
-
-                        var newDataSource = new JsonDataSource();
-                        newDataSource.JsonSource = new CustomJsonSource(JsonConvert.SerializeObject(finalJsonData));
-                        newDataSource.Fill();
-                        DataSourceManager.ReplaceDataSource(report, report.DataSource, newDataSource);
                     }
+
+                    finalJsonData.Add("FilterDataSet", filterDataSet);
+                    finalJsonData.Add("ParameterDataSet", parameterDataSet);
+
+                    var newDataSource = new JsonDataSource();
+                    newDataSource.JsonSource = new CustomJsonSource(JsonConvert.SerializeObject(finalJsonData));
+                    newDataSource.Fill();
+                    DataSourceManager.ReplaceDataSource(report, report.DataSource, newDataSource);
 
                     if (report.AllControls<XRPictureBox>().ToList().Count > 0)
                     {
@@ -358,9 +357,9 @@ namespace MeldaRo.ReportEngine.Birt.Engine
                             ExportReport(report, data, onDemand, commentsData, tempFilePath, OutputType.html.ToString().ToLower());
                             break;
                         case OutputType.word:
-                            tempFilePath = $"{GetFolderPath(data)}.{OutputType.word.ToString().ToLower()}";
+                            tempFilePath = $"{GetFolderPath(data)}.docx";
                             report.ExportToDocx(tempFilePath);
-                            ExportReport(report, data, onDemand, commentsData, tempFilePath, OutputType.word.ToString().ToLower());
+                            ExportReport(report, data, onDemand, commentsData, tempFilePath, "docx");
                             break;
                         case OutputType.ppt:
                             break;

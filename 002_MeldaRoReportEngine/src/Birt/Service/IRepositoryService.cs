@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using MeldaRo.Entities.DbModels;
 using MeldaRo.Entities;
-using MeldaRo.DAC;
 
 namespace MeldaRo.ReportEngine.Birt.Service
 {

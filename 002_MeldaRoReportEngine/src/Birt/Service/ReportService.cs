@@ -127,7 +127,7 @@ namespace MeldaRo.ReportEngine.Birt.Service
                 jobData = _dbReportService.GetJobData(jobID);
                 if (jobData != null)
                 {
-                    Report report = _dbReportService.GetReportItemByName(jobData[ReportConstants.REPORTNAME]);
+                    DxReports report = _dbReportService.GetReportItemByName(jobData[ReportConstants.REPORTNAME]);
 
                     if (report == null)
                     {
@@ -176,20 +176,20 @@ namespace MeldaRo.ReportEngine.Birt.Service
                                 jobData[ReportConstants.REPORTGENSTART] = iDate.ToString("yyyy-MM-dd HH:mm:ss");
                                 jobData[ReportConstants.IS_REPORT_BURST_JOB] = "true";
                                 jobData = _tableauService.SetTableauAuth(jobData);
-                                // Each burst entry runs to completion before the next one starts,
-                                // and the config status is updated and the job removed once per
-                                // entry, not once per config.
+                                // Each burst entry runs to completion before the next one starts;
+                                // the config status is updated and the job removed once, after all
+                                // entries.
                                 foreach (report_burst_configure_table reportBurstConfigure in burstJobData.ReportBurstConfigure)
                                 {
                                     ReportBurstUserType userType = (ReportBurstUserType)reportBurstConfigure.user_type;
 
-                                    if (userType == ReportBurstUserType.USERS)
+                                    if (userType == ReportBurstUserType.TABLEAUUSERS)
                                     {
                                         List<string> users = new List<string>(JsonConvert.DeserializeObject<string[]>(reportBurstConfigure.users));
                                         RunReportBurstInBackground(jobData, reportBurstConfigure, users)
                                             .GetAwaiter().GetResult();
                                     }
-                                    else if (userType == ReportBurstUserType.GROUPS)
+                                    else if (userType == ReportBurstUserType.TABLEAUUSERGROUPS)
                                     {
                                         // For GROUPS the users column holds group names. Each
                                         // group is expanded through the dashboard service, and the
@@ -203,9 +203,9 @@ namespace MeldaRo.ReportEngine.Birt.Service
                                         RunReportBurstInBackground(jobData, reportBurstConfigure, users)
                                             .GetAwaiter().GetResult();
                                     }
-                                    CheckAndUpdateConfigStatus(configId, 1, configStatus, jobData); 
-                                    removeJob(configId.ToString());
                                 }
+                                CheckAndUpdateConfigStatus(configId, 1, configStatus, jobData); 
+                                removeJob(configId.ToString());
                             }
                             else
                             {
@@ -218,25 +218,23 @@ namespace MeldaRo.ReportEngine.Birt.Service
                             // The config status is reset before the failure is rethrown, so the
                             // schedule still advances when a run fails.
                             CheckAndUpdateConfigStatus(configId, 1, configStatus, jobData);
+                            jobData[ReportConstants.EXCEPTION] = e.ToString();
+                            jobData[ReportConstants.CREATIONSTATUS] = "false";
                             LogReportGenerateHistory(jobData);
                             removeJob(configId.ToString());
 
                             _logger.Info("Error while generation: " + e.Message);
-                            // These are set after LogReportGenerateHistory has already run, so the
-                            // history row written above does not carry this exception text.
-                            jobData[ReportConstants.EXCEPTION] = e.ToString();
-                            jobData[ReportConstants.CREATIONSTATUS] = "false";
                             throw new CustomExeption(e.StatusCode, e.Message, e.Details, true);
                         }
                         catch (Exception e)
                         {
                             CheckAndUpdateConfigStatus(configId, 1, configStatus, jobData);
+                            jobData[ReportConstants.EXCEPTION] = e.ToString();
+                            jobData[ReportConstants.CREATIONSTATUS] = "false";
                             LogReportGenerateHistory(jobData);
                             removeJob(configId.ToString());
 
                             _logger.Info("Error while generation: " + e.Message);
-                            jobData[ReportConstants.EXCEPTION] = e.ToString();
-                            jobData[ReportConstants.CREATIONSTATUS] = "false";
                             throw new CustomExeption(500, e.Message, e.StackTrace, true);
                         }
 
@@ -429,6 +427,7 @@ namespace MeldaRo.ReportEngine.Birt.Service
                                             string joinedMailList = string.Join(";", mailList);
                                             _logger.Info("Email list :: " + joinedMailList);
                                             _logger.Info("Filters selected :: " + filterData);
+                                            jobData[ReportConstants.FILE_LIST] = "";
 
                                             string[] exportTypeArray = jobData[ReportConstants.ALLEXPORTTYPE].Split(',');
                                             for (int j = 0; j < exportTypeArray.Length; j++)
@@ -1141,8 +1140,8 @@ namespace MeldaRo.ReportEngine.Birt.Service
         {
             _logger.Info("jobData: " + String.Join(", ", jobData.Keys));
             // Users start with empty values and are filled in by the e-mail lookup with
-            // "id|email". Distinct prevents duplicate dictionary keys, but the loop below still
-            // iterates the raw list, so duplicate users are run twice.
+            // "id|email". Distinct prevents duplicate dictionary keys, and the loop below runs
+            // each user once, even one listed by two groups.
             Dictionary<string, string> mappedUserWithEmail = users.Distinct().ToDictionary(user => user, _ => "" );
             try
             {
@@ -1150,7 +1149,7 @@ namespace MeldaRo.ReportEngine.Birt.Service
                 _logger.Info($"Total number of users for emails: {mappedUserWithEmail.Count}");
 
                 List<Task<bool>> tasks = new List<Task<bool>>();
-                foreach (string user in users)
+                foreach (string user in users.Distinct())
                 {
                     jobData[ReportConstants.ASUSER] = user;
                     string[] userEmailInfo = mappedUserWithEmail[user].Split('|');
@@ -1386,9 +1385,8 @@ namespace MeldaRo.ReportEngine.Birt.Service
                     var basicRunDate = runDate;
                     var startTime = config.start_time;
                     var endTime = config.end_time;
-                    // DayOfWeek runs from 0 for Sunday to 6 for Saturday, so the checks for 6 and
-                    // 7 below see 7 never and 1 on Monday.
-                    var currentDay = (int)runDate.DayOfWeek;
+                    // Days run from 1 for Sunday to 7 for Saturday, as the checks below expect.
+                    var currentDay = (int)runDate.DayOfWeek + 1;
 
                     dynamic scheduleData;
                     try
@@ -1424,7 +1422,7 @@ namespace MeldaRo.ReportEngine.Birt.Service
 
                             if (weekDays)
                             {
-                                // On Saturday the run moves 3 days ahead once the time has passed.
+                                // On Friday the run moves 3 days ahead once the time has passed.
                                 // Before the start time it stays on today's date.
                                 if (currentDay == 6)
                                 {
@@ -1593,8 +1591,8 @@ namespace MeldaRo.ReportEngine.Birt.Service
                                 .Select(day => day == 8 ? 1 : day)
                                 .OrderBy(day => day)
                                 .ToList<int>();
-            // This is DayOfWeek, which is 0 to 6, compared against the shifted list values 1 to 7.
-            var weekDay = (int)runDate.DayOfWeek;
+            // Sunday=1 to Saturday=7, like the shifted list values.
+            var weekDay = (int)runDate.DayOfWeek + 1;
             var weekInterval = scheduleData.Value<int>("interval");
 
             var k = 0;

@@ -1,18 +1,13 @@
-using TelreNix.DAC.Implementation;
 using TelreNix.DAC.Interface;
-using MeldaRo.ReportEngine.Interface;
-using MeldaRo.ReportEngine.Birt.Utilities;
 using MeldaRo.Entities;
-using FormResponse = MeldaRo.Entities.FormResponse;
 using Newtonsoft.Json;
-using MeldaRo.Entities.Pagingation;
 using MeldaRo.Entities.DbModels;
 
 namespace MeldaRo.ReportEngine.Birt.Service;
 public class RepositoryService : IRepositoryService
 {
-	IReportService _reportServiceFactory;
-    public RepositoryService(IReportService reportServiceFactory) 
+	TelreNix.DAC.Interface.IReportService _reportServiceFactory;
+    public RepositoryService(TelreNix.DAC.Interface.IReportService reportServiceFactory) 
 	{
         _reportServiceFactory = reportServiceFactory;
     }

@@ -1,11 +1,10 @@
 using Newtonsoft.Json;
-using MeldaRo.Entities.Common;
 
 namespace MeldaRo.ReportEngine.Birt.Utility
 {
     /// <summary>
     /// Computes the next monthly run date from a job's start time, schedule JSON and the current
-    /// time; all day arithmetic uses DayOfWeek values where Sunday is 0 and Saturday is 6.
+    /// time; the weekday and weekend helpers number days Sunday=1 to Saturday=7 (DayOfWeek + 1).
     /// </summary>
     public static class MonthlyNextRunDate
     {
@@ -13,7 +12,7 @@ namespace MeldaRo.ReportEngine.Birt.Utility
         /// Returns the day shift from startTime's day to the dayNum-th Monday-to-Friday day of
         /// startTime's month; with LAST, dayNum is taken as the month's last day number.
         /// </summary>
-        private static int GetNextWeekDayDiff(DateTime startTime, int dayNum, int currWeekDay, MeldaRo.Entities.Common.MonthlyDayNumber dayNumberOption)
+        private static int GetNextWeekDayDiff(DateTime startTime, int dayNum, int currWeekDay, MonthlyDayNumber dayNumberOption)
         {
             DateTime tempDate = startTime.Date;
 
@@ -26,13 +25,13 @@ namespace MeldaRo.ReportEngine.Birt.Utility
 
             int nextRunDay = 0;
 
-            if (MeldaRo.Entities.Common.MonthlyDayNumber.LAST == dayNumberOption)
+            if (MonthlyDayNumber.LAST == dayNumberOption)
             {
                 // For LAST, tempDate is day 1, so this is dayNum - 1: the zero-based index of the
                 // month's last day.
                 nextRunDay = dayNum - tempDate.Day;
                 tempDate = tempDate.AddDays(nextRunDay);
-                currWeekDay = (int)tempDate.DayOfWeek;
+                currWeekDay = (int)tempDate.DayOfWeek + 1;
             }
             else
             {
@@ -40,8 +39,8 @@ namespace MeldaRo.ReportEngine.Birt.Utility
                 // nextRunDay at the last counted day.
                 while (dayNum > 0 && currentMonth == tempDate.Month)
                 {
-                    currWeekDay = (int)tempDate.DayOfWeek;
-                    if (currWeekDay > 0 && currWeekDay < 6)
+                    currWeekDay = (int)tempDate.DayOfWeek + 1;
+                    if (currWeekDay > 1 && currWeekDay < 7)
                     {
                         dayNum--;
                     }
@@ -76,7 +75,7 @@ namespace MeldaRo.ReportEngine.Birt.Utility
         /// Returns the day shift from startTime's day to the dayNum-th weekend day of startTime's
         /// month, using the same zero-based counting as the weekday version.
         /// </summary>
-        private static int GetNextWeekendDayDifference(DateTime startTime, int dayNum, int currWeekDay, MeldaRo.Entities.Common.MonthlyDayNumber dayNumberOption)
+        private static int GetNextWeekendDayDifference(DateTime startTime, int dayNum, int currWeekDay, MonthlyDayNumber dayNumberOption)
         {
             DateTime tempDate = startTime.Date;
             int nextRunDay = 0;
@@ -85,17 +84,17 @@ namespace MeldaRo.ReportEngine.Birt.Utility
             tempDate = tempDate.AddDays(1 - tempDate.Day);
             int currentMonth = tempDate.Month;
 
-            if (MeldaRo.Entities.Common.MonthlyDayNumber.LAST == dayNumberOption)
+            if (MonthlyDayNumber.LAST == dayNumberOption)
             {
                 nextRunDay = dayNum - tempDate.Day;
                 tempDate = tempDate.AddDays(nextRunDay);
-                currWeekDay = (int)tempDate.DayOfWeek;
+                currWeekDay = (int)tempDate.DayOfWeek + 1;
             }
             else
             {
                 while (dayNum > 0 && currentMonth == tempDate.Month)
                 {
-                    currWeekDay = (int)tempDate.DayOfWeek; // currWeekDay: Sunday=0,Monday=1,Tuesday=2....Saturday=6
+                    currWeekDay = (int)tempDate.DayOfWeek + 1; // currWeekDay: Sunday=1,Monday=2,Tuesday=3....Saturday=7
 
                     if (currWeekDay == 1)
                     {
@@ -139,7 +138,7 @@ namespace MeldaRo.ReportEngine.Birt.Utility
         /// Returns the day shift from startTime's day to the dayNum-th occurrence of the weekday
         /// given by dayOption, whose integer value is compared with DayOfWeek.
         /// </summary>
-        private static int GetNextDayDifference(DateTime startTime, int dayNum, int currWeekDay, MeldaRo.Entities.Common.MonthlyDayNumber dayNumberOption, MeldaRo.Entities.Common.MonthlyDayOption dayOption)
+        private static int GetNextDayDifference(DateTime startTime, int dayNum, int currWeekDay, MonthlyDayNumber dayNumberOption, MonthlyDayOption dayOption)
         {
             DateTime tempDate = startTime.Date;
             int nextRunDay = 0;
@@ -151,7 +150,7 @@ namespace MeldaRo.ReportEngine.Birt.Utility
             int currentMonth = tempDate.Month;
             int findDay = (int)dayOption;
 
-            if (MeldaRo.Entities.Common.MonthlyDayNumber.LAST == dayNumberOption)
+            if (MonthlyDayNumber.LAST == dayNumberOption)
             {
                 nextRunDay = dayNum - tempDate.Day;
                 tempDate = tempDate.AddDays(nextRunDay);
