@@ -1,0 +1,37 @@
+# Sourced by test.sh and start.sh: installs what is missing (PostgreSQL, a JDK), starts
+# PostgreSQL, creates the database meldaro from 004_TelreNixDAC/schema.sql (afresh when FRESH=1),
+# builds the password utility stand-in's jar and the solution, and starts the Tableau Server
+# stand-in on 127.0.0.1:5101 and the delivery stand-in on 127.0.0.1:5102 (outbox: outbox/).
+# Both stand-ins stop when the calling script exits.
+set -euo pipefail
+cd "$(dirname "${BASH_SOURCE[0]}")/.."
+missing=""
+command -v pg_ctlcluster >/dev/null || missing="$missing postgresql"
+command -v javac >/dev/null || missing="$missing default-jdk-headless"
+if [ -n "$missing" ]; then
+  apt-get update && DEBIAN_FRONTEND=noninteractive apt-get install -y $missing
+fi
+service postgresql start
+if [ "${FRESH:-0}" = 1 ] || ! su postgres -c "psql -tAc \"SELECT 1 FROM pg_database WHERE datname='meldaro'\"" | grep -q 1; then
+  su postgres -c "psql -q" <<'SQL'
+DROP DATABASE IF EXISTS meldaro;
+DROP ROLE IF EXISTS meldaro;
+CREATE ROLE meldaro LOGIN PASSWORD 'meldaro';
+CREATE DATABASE meldaro OWNER meldaro;
+SQL
+  PGPASSWORD=meldaro psql -q -h 127.0.0.1 -U meldaro -d meldaro -v ON_ERROR_STOP=1 -f 004_TelreNixDAC/schema.sql
+  NEW_DATABASE=1
+fi
+
+jar_classes=$(mktemp -d)
+javac -d "$jar_classes" stubs/PasswordUtility/PasswordUtility.java
+mkdir -p 003_MeldaRoWebApiControllers/Assets/Jar
+jar cfe 003_MeldaRoWebApiControllers/Assets/Jar/PasswordUtility.jar PasswordUtility -C "$jar_classes" .
+
+dotnet build MeldaRo.sln
+dotnet stubs/TableauServer/bin/Debug/net10.0/TableauServer.dll --contentRoot "$PWD/stubs/TableauServer" --urls http://127.0.0.1:5101 &
+dotnet stubs/DeliveryServer/bin/Debug/net10.0/DeliveryServer.dll --outbox "$PWD/outbox" --urls http://127.0.0.1:5102 &
+trap 'kill $(jobs -p) 2>/dev/null' EXIT
+for port in 5101 5102; do
+  curl -s -o /dev/null --retry 30 --retry-connrefused --retry-delay 1 http://127.0.0.1:$port
+done
