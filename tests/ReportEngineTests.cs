@@ -112,7 +112,7 @@ public class ReportEngineTests
         var job = new Dictionary<string, string>
         {
             [ReportConstants.EXPORTTYPE] = "1", ["isEncryptionEnabled"] = "false", [ReportConstants.SEPARATEMAIL] = "False",
-            [ReportConstants.EXPORTLENGTH] = "3", [ReportConstants.SAVEDREPORTNAME] = "Daily;East", [ReportConstants.CONFIGID] = "7",
+            [ReportConstants.EXPORTLENGTH] = "3", [ReportConstants.SAVEDREPORTNAME] = "Daily;East", [ReportConstants.CONFIGID] = "-7",
             [ReportConstants.JOBID] = "8", [ReportConstants.FOLDERID] = "0", [ReportConstants.FOLDERPATH] = "alice/",
             [ReportConstants.REPORTGENERATEDATETIME] = "03-15-2026_14_05_09", ["filePath"] = "/reports/alice/Daily_1.zip",
         };

@@ -55,7 +55,8 @@ services.AddScoped<WebDocumentViewerOperationLogger, MyOperationLogger>();
 services.AddHttpContextAccessor();
 services.AddDistributedMemoryCache();
 services.AddSession();
-services.AddControllersWithViews();
+// The controllers check their own inputs: a non-nullable field is not implicitly required.
+services.AddControllersWithViews(options => options.SuppressImplicitRequiredAttributeForNonNullableReferenceTypes = true);
 
 var app = builder.Build();
 
