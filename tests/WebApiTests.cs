@@ -199,4 +199,137 @@ public class WebApiTests
         zip[config.report_name + ".pdf"].ExtractWithPassword(pdf, "s3cret");
         Assert.Contains("Central", Text(pdf.ToArray()));
     }
+
+    static string Layout(XtraReport report)
+    {
+        var stream = new MemoryStream();
+        report.SaveLayoutToXml(stream);
+        return Encoding.UTF8.GetString(stream.ToArray());
+    }
+
+    static XtraReport Load(string layout)
+    {
+        var report = new XtraReport();
+        report.LoadLayout(new MemoryStream(Encoding.UTF8.GetBytes(layout)));
+        return report;
+    }
+
+    [Fact]
+    public async Task DesignerModel_BuildsNewAndStoredReports_ForATokenHolder()
+    {
+        var stored = App.SaveReport();
+        using var client = App.Client();
+        string newReport = $"http://localhost/?workbookId=wb-superstore&siteId={App.SiteId}&tabConfigId={Db.TableauStub.id}&username=alice&contentUrl=default";
+        var request = new HttpRequestMessage(HttpMethod.Post, "/DXXRD/GetDesignerModel") { Content = Form(("reportUrl", newReport)) };
+        request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", App.Token());
+
+        var model = await Json(await client.SendAsync(request));
+        Assert.False((bool)model["dataSourceSettings"]!["allowAddDataSource"]!);
+        var report = Load((string)model["reportLayout"]!);
+        Assert.Equal("wb-superstore", report.Parameters.Single(p => p.Name == "workbookId").Value);
+        Assert.Contains("Superstore_Overview", Layout(report));
+
+        request = new HttpRequestMessage(HttpMethod.Post, "/DXXRD/GetDesignerModel") { Content = Form(("reportUrl", "http://localhost/?reportId=" + stored.id)) };
+        request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", App.Token());
+        var storedReport = Load((string)(await Json(await client.SendAsync(request)))["reportLayout"]!);
+        Assert.Equal(stored.id, storedReport.Parameters.Single(p => p.Name == "reportId").Value);
+        Assert.Contains(storedReport.AllControls<XRLabel>(), l => l.Text == "Sales by region");
+
+        var anonymous = await client.PostAsync("/DXXRD/GetDesignerModel", Form(("reportUrl", newReport)));
+        Assert.Equal(HttpStatusCode.Unauthorized, anonymous.StatusCode);
+    }
+
+    [Fact]
+    public async Task Designer_SavesSavesAsNewAndListsReports()
+    {
+        using var client = App.Client();
+        string name = "designed-" + Guid.NewGuid().ToString("N");
+        var layout = App.SampleLayout();
+        layout.Parameters.Add(new Parameter { Name = "tabConfigId", Value = Db.TableauStub.id.ToString() });
+        layout.Parameters.Add(new Parameter { Name = "contentUrl", Value = "default" });
+        layout.Parameters.Add(new Parameter { Name = "username", Value = "alice" });
+
+        string id = (string)(await Json(await client.PostAsync("/DXXRD/SaveNewReport", Form(("reportName", name), ("reportLayout", Layout(layout))))))["reportUrl"]!;
+        var again = await client.PostAsync("/DXXRD/SaveNewReport", Form(("reportName", name), ("reportLayout", Layout(layout))));
+        Assert.Equal(HttpStatusCode.BadRequest, again.StatusCode);
+        Assert.Contains("Report Name already exists", await again.Content.ReadAsStringAsync());
+
+        layout.Parameters.Add(new Parameter { Name = "reportId", Value = id });
+        layout.AllControls<XRLabel>().First(l => l.Name == "title").Text = "Revised";
+        await Json(await client.PostAsync("/DXXRD/SaveReport", Form(("reportUrl", id), ("reportLayout", Layout(layout)))));
+        using (var db = Db.Context())
+        {
+            Assert.Contains("Revised", Encoding.UTF8.GetString(db.Reports.Single(x => x.id == id).layout));
+        }
+
+        var urls = await Json(await client.GetAsync("/DXXRD/GetUrls"));
+        Assert.Equal(name, (string?)urls[id]);
+    }
+
+    [Fact]
+    public async Task Wizard_OffersThePprReport_AndCreatesEachCustomType()
+    {
+        var stored = App.SaveReport();
+        using var client = App.Client();
+        var types = await Json(await client.GetAsync("/DXXRD/GetReportTypes"));
+        Assert.Contains(types, t => (string?)t["text"] == "PPR Report" && (string?)t["id"] == "PPRReport");
+
+        string reportUrl = $"http://localhost/?reportId={stored.id}&access={App.Token()}";
+        async Task<(string Type, XtraReport Report)> Create(string template, params (string, string)[] fields)
+        {
+            var body = await Json(await client.PostAsync("/DXXRD/CreateWizardReport",
+                Form(fields.Prepend(("dataMember", "Superstore_Overview")).Prepend(("reportTemplateId", template)).Prepend(("reportUrl", reportUrl)).ToArray())));
+            return ((string)body["reportType"]!, Load((string)body["reportLayout"]!));
+        }
+
+        Assert.Equal("InstantReport", (await Create("InstantReport")).Type);
+        var ppr = (await Create("PPRReport")).Report;
+        Assert.NotNull(ppr.Bands[BandKind.TopMargin]);
+        Assert.Contains(ppr.Bands[BandKind.BottomMargin]!.AllControls<XRLabel>(), l => l.Text.StartsWith("Highly Confidential"));
+        var table = await Create("PPRTableReport");
+        Assert.Equal("TableReport", table.Type);
+        Assert.Contains(table.Report.Bands[BandKind.TopMargin]!.AllControls<XRLabel>(), l => l.Text == "REPORT TITLE");
+        var crossTab = (await Create("CrossTab", ("rowFields", "Region"), ("columnFields", "Category"), ("dataFields", "Sales"))).Report;
+        var grid = crossTab.AllControls<XRCrossTab>().Single();
+        Assert.Equal(("Superstore_Overview", "Region", "Category", "Sales"),
+            (grid.DataMember, grid.RowFields.Single().FieldName, grid.ColumnFields.Single().FieldName, grid.DataFields.Single().FieldName));
+        Assert.Equal("XtraReport", (await Create("CustomLabelReport")).Type);
+    }
+
+    [Fact]
+    public async Task Viewer_OpensAndExports_ButRefusesAMultiPageImage()
+    {
+        using var client = App.Client();
+        async Task<JToken> Open(XtraReport layout) => await Json(await client.PostAsync("/DXXRDV/OpenReport",
+            Form(("reportUrl", $"http://localhost/?reportId={App.SaveReport(layout).id}&access={App.Token()}"))));
+
+        var document = await Open(App.SampleLayout());
+        var pdf = await client.PostAsync("/DXXRDV/ExportTo", Form(("documentId", (string)document["documentId"]!), ("format", "pdf")));
+        Assert.Contains("Sales by region", Text(await pdf.Content.ReadAsByteArrayAsync()));
+
+        // Twenty-five detail report bands over the designer's two sample rows: fifty rows, two pages.
+        var tall = App.SampleLayout();
+        var band = tall.Bands.OfType<DetailReportBand>().Single();
+        for (int i = 0; i < 24; i++)
+        {
+            var copy = new DetailReportBand { DataMember = band.DataMember, DataSource = band.DataSource };
+            copy.Controls.Add(band.Controls[0]);
+            tall.Bands.Add(copy);
+        }
+        var pages = await Open(tall);
+        Assert.Equal(2, (int)pages["pageCount"]!);
+        var image = await client.PostAsync("/DXXRDV/ExportTo", Form(("documentId", (string)pages["documentId"]!), ("format", "image")));
+        Assert.Equal(HttpStatusCode.InternalServerError, image.StatusCode);
+        Assert.Contains("Image cannot export more than one page report", await image.Content.ReadAsStringAsync());
+    }
+
+    [Fact]
+    public async Task QueryBuilder_AnswersTheDataSourceFields()
+    {
+        using var client = App.Client();
+        var fields = await Json(await client.PostAsync("/DXXQB/GetFields",
+            Form(("reportUrl", $"http://localhost/?reportId={App.SaveReport().id}&access={App.Token()}"))));
+        Assert.Equal(["Region", "Category", "Sales", "Profit"], fields["Superstore_Overview"]!.Select(f => (string)f!));
+        Assert.Equal(["Superstore_Overview", "Superstore_Map"], ((JArray)fields["Images"]!).Select(f => (string)f!));
+    }
 }

@@ -63,12 +63,12 @@ namespace DevExpress.XtraReports.Web.ReportDesigner
     }
 
     /// <summary>
-    /// Loads the report through the storage's GetDataAsync; the layout goes to the client base64.
+    /// Loads the report through the storage's GetDataAsync; the layout goes to the client as XML.
     /// </summary>
     internal class ReportDesignerClientSideModelGenerator(ReportStorageWebExtension storage) : IReportDesignerClientSideModelGenerator
     {
         public async Task<ReportDesignerModel> GetModelAsync(string reportUrl, Dictionary<string, object> requestContext) =>
-            new() { ReportUrl = reportUrl, ReportLayout = Convert.ToBase64String(await storage.GetDataAsync(reportUrl)) };
+            new() { ReportUrl = reportUrl, ReportLayout = System.Text.Encoding.UTF8.GetString(await storage.GetDataAsync(reportUrl)) };
     }
 }
 
@@ -187,6 +187,8 @@ namespace DevExpress.AspNetCore.Reporting
             report.LoadLayout(new MemoryStream(layout));
             return report;
         }
+
+        internal static XtraReport Load(string layout) => Load(System.Text.Encoding.UTF8.GetBytes(layout));
     }
 
     public static class ReportingServiceCollectionExtensions
@@ -227,24 +229,24 @@ namespace DevExpress.AspNetCore.Reporting.ReportDesigner
     using DevExpress.AspNetCore.Reporting.ReportDesigner.Native.Services;
 
     /// <summary>
-    /// The designer's endpoints: save a layout, save it under a new name, list the stored reports,
-    /// the wizard's report types, and a new report from the wizard.
+    /// The designer's endpoints: save a layout (XML text), save it under a new name, list the
+    /// stored reports, the wizard's report types, and a new report from the wizard.
     /// </summary>
     [Route("DXXRD")]
-    public class ReportDesignerController(IReportDesignerMvcControllerService controllerService) : ReportingControllerBase
+    public abstract class ReportDesignerController(IReportDesignerMvcControllerService controllerService) : ReportingControllerBase
     {
         protected IActionResult DesignerModel(ReportDesignerModel model) => Json(model);
 
         [HttpPost("SaveReport")]
         public Task<IActionResult> SaveReport([FromForm] string reportUrl, [FromForm] string reportLayout) => Answer(() =>
         {
-            controllerService.Storage.SetData(Load(Convert.FromBase64String(reportLayout)), reportUrl);
+            controllerService.Storage.SetData(Load(reportLayout), reportUrl);
             return Task.FromResult<object>(new { reportUrl });
         });
 
         [HttpPost("SaveNewReport")]
         public Task<IActionResult> SaveNewReport([FromForm] string reportName, [FromForm] string reportLayout) => Answer(() =>
-            Task.FromResult<object>(new { reportUrl = controllerService.Storage.SetNewData(Load(Convert.FromBase64String(reportLayout)), reportName) }));
+            Task.FromResult<object>(new { reportUrl = controllerService.Storage.SetNewData(Load(reportLayout), reportName) }));
 
         [HttpGet("GetUrls")]
         public Task<IActionResult> GetUrls() => Answer(() => Task.FromResult<object>(controllerService.Storage.GetUrls()));
@@ -287,7 +289,7 @@ namespace DevExpress.AspNetCore.Reporting.ReportDesigner
             await controllerService.Wizard.CustomizeReportOnFinishAsync(report);
             var layout = new MemoryStream();
             report.SaveLayoutToXml(layout);
-            return new { reportType = report.GetType().Name, reportLayout = Convert.ToBase64String(layout.ToArray()) };
+            return new { reportType = report.GetType().Name, reportLayout = System.Text.Encoding.UTF8.GetString(layout.ToArray()) };
         });
     }
 }
@@ -316,7 +318,7 @@ namespace DevExpress.AspNetCore.Reporting.WebDocumentViewer
     /// are kept in memory for the life of the process.
     /// </summary>
     [Route("DXXRDV")]
-    public class WebDocumentViewerController(IWebDocumentViewerMvcControllerService controllerService) : ReportingControllerBase
+    public abstract class WebDocumentViewerController(IWebDocumentViewerMvcControllerService controllerService) : ReportingControllerBase
     {
         private static readonly ConcurrentDictionary<string, XtraReport> Documents = new();
 
@@ -383,7 +385,7 @@ namespace DevExpress.AspNetCore.Reporting.QueryBuilder
     /// the fields of its first row.
     /// </summary>
     [Route("DXXQB")]
-    public class QueryBuilderController(IQueryBuilderMvcControllerService controllerService) : ReportingControllerBase
+    public abstract class QueryBuilderController(IQueryBuilderMvcControllerService controllerService) : ReportingControllerBase
     {
         [HttpPost("GetFields")]
         public Task<IActionResult> GetFields([FromForm] string reportUrl) => Answer(async () =>
