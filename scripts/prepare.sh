@@ -1,5 +1,6 @@
 # Sourced by test.sh and start.sh: installs what is missing (PostgreSQL, a JDK), starts
-# PostgreSQL, creates the database meldaro from 004_TelreNixDAC/schema.sql (afresh when FRESH=1),
+# PostgreSQL, creates the database $DB (owner meldaro, password meldaro, on 127.0.0.1) from
+# 004_TelreNixDAC/schema.sql when it is missing, or afresh when FRESH=1 (NEW_DATABASE=1 then),
 # builds the password utility stand-in's jar and the solution, and starts the Tableau Server
 # stand-in on 127.0.0.1:5101 and the delivery stand-in on 127.0.0.1:5102 (outbox: outbox/).
 # Both stand-ins stop when the calling script exits.
@@ -12,14 +13,13 @@ if [ -n "$missing" ]; then
   apt-get update && DEBIAN_FRONTEND=noninteractive apt-get install -y $missing
 fi
 service postgresql start
-if [ "${FRESH:-0}" = 1 ] || ! su postgres -c "psql -tAc \"SELECT 1 FROM pg_database WHERE datname='meldaro'\"" | grep -q 1; then
-  su postgres -c "psql -q" <<'SQL'
-DROP DATABASE IF EXISTS meldaro;
-DROP ROLE IF EXISTS meldaro;
-CREATE ROLE meldaro LOGIN PASSWORD 'meldaro';
-CREATE DATABASE meldaro OWNER meldaro;
+if [ "${FRESH:-0}" = 1 ] || [ -z "$(su postgres -c "psql -tAc \"SELECT 1 FROM pg_database WHERE datname = '$DB'\"")" ]; then
+  su postgres -c "psql -q -v db=$DB" <<'SQL'
+SELECT 'CREATE ROLE meldaro LOGIN PASSWORD ''meldaro''' WHERE NOT EXISTS (SELECT FROM pg_roles WHERE rolname = 'meldaro') \gexec
+DROP DATABASE IF EXISTS :"db";
+CREATE DATABASE :"db" OWNER meldaro;
 SQL
-  PGPASSWORD=meldaro psql -q -h 127.0.0.1 -U meldaro -d meldaro -v ON_ERROR_STOP=1 -f 004_TelreNixDAC/schema.sql
+  PGPASSWORD=meldaro psql -q -h 127.0.0.1 -U meldaro -d "$DB" -v ON_ERROR_STOP=1 -f 004_TelreNixDAC/schema.sql
   NEW_DATABASE=1
 fi
 

@@ -5,6 +5,7 @@ using DevExpress.XtraReports.UI;
 using MeldaRo.Entities;
 using MeldaRo.Entities.DbModels;
 using MeldaRo.TableauEngine.Interface;
+using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.DependencyInjection;
 
@@ -18,7 +19,8 @@ namespace MeldaRo.Tests;
 public static class App
 {
     public const string SiteId = "a1b2c3d4-0000-4000-8000-000000000001";
-    private static readonly Lazy<WebApplicationFactory<Program>> factory = new(() => new WebApplicationFactory<Program>());
+    private static readonly Lazy<WebApplicationFactory<Program>> factory = new(() => new WebApplicationFactory<Program>()
+        .WithWebHostBuilder(host => host.UseSetting("ConnectionStrings:ReportDb", Db.ConnectionString)));
     private static readonly Lazy<StorageConfig> storage = new(() => Db.Add(new StorageConfig
     {
         ReportsOutputPath = Path.Combine(Path.GetTempPath(), "meldaro-tests-" + Guid.NewGuid().ToString("N")) + "/",

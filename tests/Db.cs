@@ -5,11 +5,12 @@ using ValnoVik.DAC.Context;
 namespace MeldaRo.Tests;
 
 /// <summary>
-/// The database test.sh creates from schema.sql; each test adds the rows it needs.
+/// The database test.sh creates afresh from schema.sql, which the program under test uses too;
+/// each test adds the rows it needs.
 /// </summary>
 public static class Db
 {
-    public const string ConnectionString = "Host=127.0.0.1;Database=meldaro;Username=meldaro;Password=meldaro";
+    public const string ConnectionString = "Host=127.0.0.1;Database=meldaro_test;Username=meldaro;Password=meldaro";
 
     public static ReportDbContext Context() =>
         new(new DbContextOptionsBuilder<ReportDbContext>().UseNpgsql(ConnectionString).Options);
