@@ -29,7 +29,8 @@ namespace DevExpress.XtraReports.UI
             {
                 root.Add(new XElement("DataSource", new XAttribute("Name", json.Name), json.JsonSource?.Json ?? ""));
             }
-            root.Save(stream);
+            using var writer = System.Xml.XmlWriter.Create(stream, new System.Xml.XmlWriterSettings { Encoding = new System.Text.UTF8Encoding(false), Indent = true });
+            root.Save(writer);
         }
 
         private static XElement Control(XRControl control, XtraReport report)
