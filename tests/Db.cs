@@ -30,13 +30,22 @@ public static class Db
         return row;
     }
 
-    public static Configure Config(string image = "", long? tabConfigId = null) => Add(new Configure
+    /// <summary>
+    /// A DAILY config with every required column filled; change sets what a test needs before it
+    /// is saved.
+    /// </summary>
+    public static Configure Config(string image = "", long? tabConfigId = null, Action<Configure>? change = null)
     {
-        image_data = image, view_content_url = "Sales/sheets/Overview", export_type = "1", report_name = "Daily",
-        data_source_workbook = "Sales", selected_columns = "", site_name = "", available_parameter_data = "",
-        dynamic_csv_delimiter = ",", date_format = "", frequency = "DAILY",
-        tab_config_id = tabConfigId ?? TabConfig("http://127.0.0.1:1").id,
-    });
+        var config = new Configure
+        {
+            image_data = image, view_content_url = "Sales/sheets/Overview", export_type = "1", report_name = "Daily",
+            data_source_workbook = "Sales", selected_columns = "", site_name = "", available_parameter_data = "",
+            dynamic_csv_delimiter = ",", date_format = "", frequency = "DAILY", start_time = DateTime.Today, end_time = DateTime.Today.AddYears(1),
+            tab_config_id = tabConfigId ?? TabConfig("http://127.0.0.1:1").id,
+        };
+        change?.Invoke(config);
+        return Add(config);
+    }
 
     public static tableau_config TabConfig(string server, string authType = "", bool status = false) => Add(new tableau_config
     {

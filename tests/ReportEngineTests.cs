@@ -154,12 +154,7 @@ public class ReportEngineTests
         var next = (DateTime)weekly.Invoke(service, [new DateTime(2026, 12, 14, 12, 0, 0), new DateTime(2026, 1, 1, 0, 0, 0), JObject.Parse("{\"weekDay\":\"0,2\",\"interval\":1}")])!;
         Assert.Equal(new DateTime(2026, 12, 16), next);
 
-        var config = Db.Add(new Configure
-        {
-            image_data = "", view_content_url = "", export_type = "1", data_source_workbook = "", selected_columns = "", site_name = "",
-            available_parameter_data = "", dynamic_csv_delimiter = ",", date_format = "", frequency = "DAILY",
-            schedule_data = "{\"weekDays\":true,\"interval\":1}", start_time = DateTime.Today, end_time = DateTime.Today.AddYears(1),
-        });
+        var config = Db.Config(change: c => c.schedule_data = "{\"weekDays\":true,\"interval\":1}");
         var job = new Dictionary<string, string>();
         service.GetType().GetMethod("CheckAndUpdateConfigStatus", BindingFlags.NonPublic | BindingFlags.Instance)!
             .Invoke(service, [(long)config.config_id, 0, 0, job]);

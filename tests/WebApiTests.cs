@@ -122,18 +122,23 @@ public class WebApiTests
         var folder = Db.Add(new Folder("alice", "Daily", 1, "alice/daily-" + Guid.NewGuid().ToString("N"), DateTime.Now.AddDays(-1), DateTime.Now.AddDays(-1)));
         var mail = Db.Add(new MailTable { create_user = "alice", to_address = "team@example.com", subject = "Daily" });
         var sftp = Db.Add(new SftpConfig { folder = "/upload" });
-        var config = new Configure
+        var config = Db.Config("Superstore/sheets/Map", Db.TableauStub.id, c =>
         {
-            as_user = "alice", report_name = report.name, export_type = "1", view_content_url = "Superstore/sheets/Overview",
-            image_data = "Superstore/sheets/Map", data_source_workbook = "Superstore", selected_columns = "", site_name = "",
-            available_parameter_data = "", dynamic_csv_delimiter = ",", date_format = "", client_offset = "0", filter_data = "[]",
-            parameter_data = "[]", frequency = "DAILY", schedule_data = "{\"weekDays\":false,\"interval\":1}",
-            start_time = DateTime.Today, end_time = DateTime.Today.AddYears(1), tab_config_id = Db.TableauStub.id,
-            folder_id = folder.Id, mail_id = mail.mail_id, is_export = 1, sftp_enabled = true, sftp_ids = sftp.id.ToString(),
-            is_separate_mail = true,
-        };
-        change?.Invoke(config);
-        Db.Add(config);
+            c.as_user = "alice";
+            c.report_name = report.name;
+            c.view_content_url = "Superstore/sheets/Overview";
+            c.client_offset = "0";
+            c.filter_data = "[]";
+            c.parameter_data = "[]";
+            c.schedule_data = "{\"weekDays\":false,\"interval\":1}";
+            c.folder_id = folder.Id;
+            c.mail_id = mail.mail_id;
+            c.is_export = 1;
+            c.sftp_enabled = true;
+            c.sftp_ids = sftp.id.ToString();
+            c.is_separate_mail = true;
+            change?.Invoke(c);
+        });
         var job = Db.Add(new Job { config_id = config.config_id, status = 1, report_engine_name = "birt" });
         return (job, config, folder, sftp);
     }
