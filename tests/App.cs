@@ -80,7 +80,7 @@ public static class App
         return report;
     }
 
-    private static XRLabel Bound(string name, string expression)
+    public static XRLabel Bound(string name, string expression)
     {
         var label = new XRLabel { Name = name };
         label.ExpressionBindings.Add(new ExpressionBinding("Text", expression));

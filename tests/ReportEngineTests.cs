@@ -129,6 +129,7 @@ public class ReportEngineTests
 
         Assert.Equal("Daily%3BEast.zip", Saved(new()));
         Assert.Equal("Daily%3BEast.pdf", Saved(new() { [ReportConstants.SEPARATEMAIL] = "True" }));
+        Assert.Equal("Daily%3BEast.xls", Saved(new() { [ReportConstants.EXPORTTYPE] = "8", [ReportConstants.SEPARATEMAIL] = "True" }));
         Assert.Equal("Daily_1.zip", Saved(new() { ["isEncryptionEnabled"] = "true", [ReportConstants.SEPARATEMAIL] = "True" }));
     }
 

@@ -69,12 +69,33 @@ public class WebApiTests
     [Fact]
     public async Task Download_ReturnsTheFile_OrAZipWithAFilePerFilterValue()
     {
-        var report = App.SaveReport();
+        var layout = App.SampleLayout();
+        var parameterRow = new DetailBand();
+        parameterRow.Controls.Add(App.Bound("parameterName", "[parameterString]"));
+        parameterRow.Controls.Add(App.Bound("parameterValue", "[parameterValue]"));
+        var parameters = new DetailReportBand { DataMember = "ParameterDataSet", DataSource = layout.DataSource };
+        parameters.Controls.Add(parameterRow);
+        layout.Bands.Add(parameters);
+        var report = App.SaveReport(layout);
         using var client = App.Client();
 
-        var single = await Json(await client.PostAsJsonAsync("/Export/Download", Download(report.name, "pdf")));
+        var singleRequest = Download(report.name, "pdf");
+        singleRequest.ParameterData = "[{\"Name\":\"Year\",\"Value\":\"2026\"}]";
+        var single = await Json(await client.PostAsJsonAsync("/Export/Download", singleRequest));
         Assert.Equal(report.name + ".pdf", (string?)single["name"]);
-        Assert.Contains("Sales by region", Text(Convert.FromBase64String((string)single["content"]!)));
+        string singleText = Text(Convert.FromBase64String((string)single["content"]!));
+        Assert.Contains("Sales by region", singleText);
+        Assert.Contains("Year  2026", singleText);
+
+        var paginatedRequest = Download(report.name, "pdf");
+        paginatedRequest.IsPaginatedReport = true;
+        paginatedRequest.PaginatedReportData = new PaginatedReport { Filters = new FiltersDto { List = [new FilterList { Name = "Region", Value = "West,East" }] } };
+        var paginated = await Json(await client.PostAsJsonAsync("/Export/Download", paginatedRequest));
+        Assert.Equal(report.name + ".pdf", (string?)paginated["name"]);
+        string[] pages = Text(Convert.FromBase64String((string)paginated["content"]!)).Split("BT /F1")[1..];
+        Assert.Equal(2, pages.Length);
+        Assert.True(pages[0].Contains("West") && !pages[0].Contains("East"), pages[0]);
+        Assert.True(pages[1].Contains("East") && !pages[1].Contains("West"), pages[1]);
 
         var request = Download(report.name, "csv");
         request.MultiReport = true;
@@ -187,22 +208,30 @@ public class WebApiTests
     [Fact]
     public async Task StartEngine_ZipsAnEncryptedJobWithThePasswordTheJarDecrypts()
     {
-        var (job, config, folder, _) = ScheduledJob(c =>
+        Action<Configure> encrypted = c =>
         {
             c.sftp_enabled = false;
             c.encryption_enabled = true;
             c.encryption_password = Convert.ToBase64String(Encoding.UTF8.GetBytes("s3cret"));
-        });
+        };
+        var (job, config, folder, _) = ScheduledJob(encrypted);
         await StartEngine(job);
 
         using var db = Db.Context();
         string name = db.GeneratedReport.Single(x => x.config_id == config.config_id).gen_report_name!;
         Assert.EndsWith(".zip", name);
-        using var zip = Ionic.Zip.ZipFile.Read(Path.Combine(App.OutputRoot, folder.FolderPath, name));
+        string dir = Path.Combine(App.OutputRoot, folder.FolderPath);
+        Assert.Equal([name], Directory.GetFiles(dir).Select(Path.GetFileName));
+        using var zip = Ionic.Zip.ZipFile.Read(Path.Combine(dir, name));
         Assert.Throws<Ionic.Zip.BadPasswordException>(() => zip[config.report_name + ".pdf"].Extract(Stream.Null));
         var pdf = new MemoryStream();
         zip[config.report_name + ".pdf"].ExtractWithPassword(pdf, "s3cret");
         Assert.Contains("Central", Text(pdf.ToArray()));
+
+        // Mailed together, the pdf and the csv are zipped once more after the last export.
+        var (combined, _, combinedFolder, _) = ScheduledJob(c => { encrypted(c); c.is_separate_mail = false; c.export_type = "1,6"; });
+        await StartEngine(combined);
+        Assert.All(Directory.GetFiles(Path.Combine(App.OutputRoot, combinedFolder.FolderPath)), file => Assert.EndsWith(".zip", file));
     }
 
     static string Layout(XtraReport report)

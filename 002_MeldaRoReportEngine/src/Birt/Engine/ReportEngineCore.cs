@@ -105,6 +105,7 @@ namespace MeldaRo.ReportEngine.Birt.Engine
                                     };
                                     filterDataSet.Add(JObject.FromObject(filtervalue));
                                 }
+                            }
 
                                 if (parameterList != null && parameterList.Count > 0)
                                 {
@@ -118,7 +119,6 @@ namespace MeldaRo.ReportEngine.Birt.Engine
                                         parameterDataSet.Add(JObject.FromObject(parametervalue));
                                     }
                                 }
-                            }
 
                             finalJsonData.Add("FilterDataSet", filterDataSet);
                             finalJsonData.Add("ParameterDataSet", parameterDataSet);
@@ -274,6 +274,7 @@ namespace MeldaRo.ReportEngine.Birt.Engine
                             };
                             filterDataSet.Add(JObject.FromObject(filtervalue));
                         }
+                    }
 
                         if (parameterList != null && parameterList.Count > 0)
                         {
@@ -287,7 +288,6 @@ namespace MeldaRo.ReportEngine.Birt.Engine
                                 parameterDataSet.Add(JObject.FromObject(parametervalue));
                             }
                         }
-                    }
 
                     finalJsonData.Add("FilterDataSet", filterDataSet);
                     finalJsonData.Add("ParameterDataSet", parameterDataSet);
@@ -533,7 +533,10 @@ namespace MeldaRo.ReportEngine.Birt.Engine
             Console.WriteLine("NewZipName: " + NewZipName);
             data[ReportConstants.SAVEDREPORTNAME] = NewZipName;
 
-            return CompressFile(new List<string> { tempFilePath }, zipFilePath, isEncryptionEnabled, isEncryptionEnabled, data["encryptionPassword"]);
+            // A combined mail zips the files listed in FILE_LIST once more after the last export,
+            // and deletes them then.
+            bool combinedMail = !"true".Equals(data[ReportConstants.SEPARATEMAIL].ToLower()) && int.Parse(data[ReportConstants.EXPORTLENGTH]) > 1;
+            return CompressFile(new List<string> { tempFilePath }, zipFilePath, isEncryptionEnabled && !combinedMail, isEncryptionEnabled, data["encryptionPassword"]);
         }
 
         public String CompressFile(List<string> filePaths, string zipFilePath, bool deleteInputFiles, bool encryptFile, string encryptionPassword)
@@ -556,6 +559,10 @@ namespace MeldaRo.ReportEngine.Birt.Engine
                         zip.AddFile(filePath, "");
                     }
                     zip.Save(zipFilePath);
+                }
+                if (deleteInputFiles)
+                {
+                    filePaths.ForEach(File.Delete);
                 }
                 Console.WriteLine("Encrypted file successfully: " + zipFilePath);
                 return zipFilePath;

@@ -48,6 +48,9 @@ public class RepositoryService : IRepositoryService
             case 7: // combined zip file  
                 selectedOutType = "zip";
                 break;
+            case 8: // XLS
+                selectedOutType = "xls";
+                break;
             // An unknown export code falls back to pdf instead of failing.
             default:
                 selectedOutType = OutputType.PDF.GetExt();

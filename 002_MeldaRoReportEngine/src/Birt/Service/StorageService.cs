@@ -57,7 +57,8 @@ namespace MeldaRo.ReportEngine.Birt.Service
         }
 
         /// <summary>
-        /// The engine's output type for an export code of ReportConstants.EXPORTFORMAT.
+        /// The engine's output type for an export code of ReportConstants.EXPORTFORMAT, or else for
+        /// a file extension (an on-demand request).
         /// </summary>
         public OutputType getFileOutputType(string exportType)
         {
@@ -70,7 +71,7 @@ namespace MeldaRo.ReportEngine.Birt.Service
                 "PPT" => OutputType.ppt,
                 "HTML" => OutputType.html,
                 "CSV" or "Dynamic CSV" => OutputType.csv,
-                _ => throw new CustomExeption(400, "Unsupported export type: " + exportType)
+                _ => getFileOutputTypeFromExtension(exportType)
             };
         }
 
