@@ -69,15 +69,14 @@ namespace DevExpress.XtraPrinting
         public string PageRange { get; set; } = "";
     }
 
-    public enum ImageExportMode { SingleFile, SingleFilePageByPage }
-    public enum TextAlignment { TopLeft, TopRight, MiddleLeft, MiddleCenter }
-    public enum ImageSizeMode { Normal, Squeeze }
-    public enum PageInfo { None, NumberOfTotal }
-    public enum VerticalContentSplitting { Exact, Smart }
-    public enum HorizontalContentSplitting { Exact, Smart }
+    public enum ImageExportMode { SingleFilePageByPage }
+    public enum TextAlignment { TopRight, MiddleLeft, MiddleCenter }
+    public enum ImageSizeMode { Squeeze }
+    public enum PageInfo { NumberOfTotal }
+    public enum VerticalContentSplitting { Smart }
+    public enum HorizontalContentSplitting { Smart }
 
-    [Flags]
-    public enum BorderSide { None = 0, Left = 1, Top = 2, Right = 4, Bottom = 8, All = 15 }
+    public enum BorderSide { All = 15 }
 
     public class PaddingInfo
     {
@@ -93,56 +92,39 @@ namespace DevExpress.XtraPrinting.Drawing
     {
         public ImageSource(DXImage image)
         {
-            Image = image;
         }
 
-        public DXImage Image { get; }
-
-        /// <summary>
-        /// Takes Windows separators (Assets\Images\logo.png) as well.
-        /// </summary>
-        public static ImageSource FromFile(string path) =>
-            new(new DXImage(File.ReadAllBytes(path.Replace('\\', Path.DirectorySeparatorChar))));
+        public static ImageSource FromFile(string path) => new(new DXImage());
     }
 }
 
 namespace DevExpress.Drawing
 {
+    /// <summary>
+    /// The stand-in draws no images, so an image keeps nothing.
+    /// </summary>
     public class DXImage
     {
-        internal DXImage(byte[] bytes)
-        {
-            Bytes = bytes;
-        }
-
-        public byte[] Bytes { get; }
-
-        public static DXImage FromStream(Stream stream)
-        {
-            var copy = new MemoryStream();
-            stream.CopyTo(copy);
-            return new DXImage(copy.ToArray());
-        }
+        public static DXImage FromStream(Stream stream) => new();
     }
 
-    public class DXFont(string familyName, float emSize, DXFontStyle style)
+    public class DXFont
     {
-        public string FamilyName { get; } = familyName;
-        public float Size { get; } = emSize;
-        public DXFontStyle Style { get; } = style;
+        public DXFont(string familyName, float emSize, DXFontStyle style)
+        {
+        }
     }
 
     [Flags]
-    public enum DXFontStyle { Regular = 0, Bold = 1, Italic = 2 }
+    public enum DXFontStyle { Bold = 1, Italic = 2 }
 
-    public enum DXDashStyle { Solid, Dash }
+    public enum DXDashStyle { Solid }
 
-    public class DXMargins(float left, float right, float top, float bottom)
+    public class DXMargins
     {
-        public float Left { get; } = left;
-        public float Right { get; } = right;
-        public float Top { get; } = top;
-        public float Bottom { get; } = bottom;
+        public DXMargins(float left, float right, float top, float bottom)
+        {
+        }
     }
 }
 

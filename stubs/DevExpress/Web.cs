@@ -26,7 +26,6 @@ namespace DevExpress.XtraReports.Web.Extensions
     {
         public virtual bool IsValidUrl(string url) => false;
         public virtual bool CanSetData(string url) => false;
-        public virtual byte[] GetData(string url) => GetDataAsync(url).GetAwaiter().GetResult();
         public virtual Task<byte[]> GetDataAsync(string url) => throw new FaultException("No report storage is registered");
         public virtual void SetData(XtraReport report, string url) => throw new FaultException("No report storage is registered");
         public virtual string SetNewData(XtraReport report, string defaultUrl) => throw new FaultException("No report storage is registered");
