@@ -13,7 +13,7 @@ if [ -n "$missing" ]; then
   apt-get update && DEBIAN_FRONTEND=noninteractive apt-get install -y $missing
 fi
 service postgresql start
-if [ "${FRESH:-0}" = 1 ] || [ -z "$(su postgres -c "psql -tAc \"SELECT 1 FROM pg_database WHERE datname = '$DB'\"")" ]; then
+if [ "${FRESH:-0}" = 1 ] || [ -z "$(su postgres -c "psql -tA -v db=$DB" <<< "SELECT 1 FROM pg_database WHERE datname = :'db'")" ]; then
   su postgres -c "psql -q -v db=$DB" <<'SQL'
 SELECT 'CREATE ROLE meldaro LOGIN PASSWORD ''meldaro''' WHERE NOT EXISTS (SELECT FROM pg_roles WHERE rolname = 'meldaro') \gexec
 DROP DATABASE IF EXISTS :"db";

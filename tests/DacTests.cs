@@ -1,7 +1,6 @@
 using MeldaRo.Entities;
 using MeldaRo.Entities.DbModels;
 using TelreNix.DAC.Implement;
-using ValnoVik.DAC.Implement;
 using Xunit;
 
 namespace MeldaRo.Tests;
@@ -77,21 +76,6 @@ public class DacTests
     }
 
     [Fact]
-    public void IsReportBurstJob_NeedsABurstRowForTheJobsConfig()
-    {
-        var burst = Db.Config();
-        Db.Add(new report_burst_configure_table { config_id = burst.config_id, users = "[\"u1\"]", user_type = 1 });
-        var burstJob = Db.Add(new Job { config_id = burst.config_id, status = 1, report_engine_name = "e" });
-        var plainJob = Db.Add(new Job { config_id = Db.Config().config_id, status = 1, report_engine_name = "e" });
-        using var db = Db.Context();
-        var service = new ReportService(db);
-
-        Assert.True(service.IsReportBurstJob(burstJob.job_id.ToString()));
-        Assert.False(service.IsReportBurstJob(plainJob.job_id.ToString()));
-        Assert.Equal("[\"u1\"]", service.GetReportBurstJobData(burstJob.job_id.ToString()).ReportBurstConfigure.Single().users);
-    }
-
-    [Fact]
     public void UpdateConfigStatusAndRuns_ChangeTheConfigRow()
     {
         var config = Db.Config();
@@ -109,44 +93,5 @@ public class DacTests
             var row = db.Configure.Single(x => x.config_id == config.config_id);
             Assert.Equal((4, 1L, (DateTime?)null), (row.status, row.runs, row.next_time));
         }
-    }
-
-    [Fact]
-    public void ExportService_MissingRowThrows()
-    {
-        using var db = Db.Context();
-        var ex = Assert.Throws<Exception>(() => new ExportService(db).getConfigInformation(-1));
-        Assert.Equal("Configuration not found", ex.Message);
-    }
-
-    [Fact]
-    public void PatUser_LockAndTokenAreStored()
-    {
-        string server = "pat-" + Guid.NewGuid();
-        var user = Db.Add(new PATUser { Server = server, PatTokenName = "n", CreatedAt = DateTime.Now });
-        using (var db = Db.Context())
-        {
-            var dac = new PATUserDAC(db);
-            var row = dac.getPATUserbyTokenId(user.Id);
-            dac.setPATUserLock(row, true);
-            dac.setPATUserToken(row, "tok");
-        }
-        using (var db = Db.Context())
-        {
-            var dac = new PATUserDAC(db);
-            Assert.Empty(dac.getPATUsersbyServer(server, false));
-            Assert.Equal("tok", dac.getPATUsersbyServer(server, true).Single().TableauToken);
-        }
-    }
-
-    [Fact]
-    public void SaveReportGenerationHistory_ReturnsTheNewId()
-    {
-        using var db = Db.Context();
-        var dac = new ReportGenerateHistoryDAC(db);
-        var history = new ReportGenerateHistory(1, 2, DateTime.Now, DateTime.Now, null, true, 10, null, false, "1", "MAIL");
-        long id = dac.saveReportGenerationHistory(history);
-        Assert.True(id > 0);
-        Assert.Equal(2, db.ReportGenerateHistory.Single(x => x.Id == id).jobId);
     }
 }

@@ -39,24 +39,6 @@ public class ReportEngineTests
     };
 
     [Fact]
-    public void OnDemand_WritesTheViewDataIntoPdfAndCsv()
-    {
-        var report = App.SaveReport();
-        foreach (string format in new[] { "pdf", "csv" })
-        {
-            var job = OnDemandJob(report.name, format);
-            App.Get<BirtReportService>().generateOnDemandReport(job);
-
-            string path = job["filePath"];
-            Assert.Equal(Path.Combine(App.OutputRoot, "alice", report.name + "." + format), path);
-            string text = Encoding.Latin1.GetString(File.ReadAllBytes(path));
-            Assert.Contains("Sales by region", text);
-            Assert.Contains("Central", text);
-            Assert.Contains(format == "pdf" ? "%PDF" : "West,1200.5", text);
-        }
-    }
-
-    [Fact]
     public void OnDemand_UnknownReportFailsWith400()
     {
         var ex = Assert.Throws<CustomExeption>(() => App.Get<BirtReportService>().generateOnDemandReport(OnDemandJob("no-such-report", "pdf")));

@@ -54,7 +54,7 @@ public class WebApiTests
             }
         }
         var missing = await client.PostAsync("/Export", Form(("access", token), ("format", "pdf")));
-        Assert.Equal(HttpStatusCode.BadRequest, missing.StatusCode);
+        Assert.Equal((HttpStatusCode.BadRequest, "reportId is missing"), (missing.StatusCode, await missing.Content.ReadAsStringAsync()));
     }
 
     static ReportRequest Download(string reportName, string format) => new()
@@ -107,6 +107,7 @@ public class WebApiTests
         string east = new StreamReader(zip.GetEntry(report.name + "_East.csv")!.Open()).ReadToEnd();
         Assert.Contains("East,700", east);
         Assert.DoesNotContain("West", east);
+        Assert.Contains("West,1200.5", new StreamReader(zip.GetEntry(report.name + "_West.csv")!.Open()).ReadToEnd());
     }
 
     [Fact]

@@ -71,7 +71,3 @@ app.UseSession();
 app.MapDefaultControllerRoute();
 
 app.Run();
-
-public partial class Program
-{
-}

@@ -191,9 +191,10 @@ namespace MeldaRo.ReportEngine.Birt.Service
                                     }
                                     else if (userType == ReportBurstUserType.TABLEAUUSERGROUPS)
                                     {
-                                        // For GROUPS the users column holds group names. Each
-                                        // group is expanded through the dashboard service, and the
-                                        // same user can appear in more than one group.
+                                        // For TABLEAUUSERGROUPS the users column holds group
+                                        // names. Each group is expanded through the dashboard
+                                        // service, and the same user can appear in more than one
+                                        // group.
                                         List<string> groups = new List<string>(JsonConvert.DeserializeObject<string[]>(reportBurstConfigure.users));
                                         List<string> users = new List<string>();
                                         foreach (string group in groups)

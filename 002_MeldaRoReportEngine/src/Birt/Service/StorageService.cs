@@ -143,21 +143,14 @@ namespace MeldaRo.ReportEngine.Birt.Service
 
         /// <summary>
         /// Posts the body as JSON to the endpoint (relative to pixelPerfectHostName when it is
-        /// not absolute) and reads the answer; an unreadable answer is a failure.
+        /// not absolute) and reads the answer.
         /// </summary>
-        private T Post<T>(string endpoint, object body) where T : SFTPResponse, new()
+        private T Post<T>(string endpoint, object body)
         {
             var url = new Uri(new Uri(_appConfig.pixelPerfectHostName ?? endpoint), endpoint);
             using var response = Http.PostAsync(url, new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json")).GetAwaiter().GetResult();
             string text = response.Content.ReadAsStringAsync().GetAwaiter().GetResult();
-            try
-            {
-                return JsonConvert.DeserializeObject<T>(text) ?? new T { Message = text };
-            }
-            catch (JsonException)
-            {
-                return new T { Message = text };
-            }
+            return JsonConvert.DeserializeObject<T>(text);
         }
     }
 }

@@ -104,8 +104,8 @@ namespace MeldaRo.ReportEngine.Birt.Utility
                             nextRunDay = nextRunDay + 6;
                         }
 
-                        // After a Monday match the scan jumps six days ahead, skipping the rest of
-                        // the week.
+                        // After a Sunday match the scan jumps six days ahead, to the next
+                        // Saturday.
                         tempDate = tempDate.AddDays(6);
                         continue;
                     }
@@ -122,8 +122,8 @@ namespace MeldaRo.ReportEngine.Birt.Utility
                 }
             }
 
-            // Pulls the index back by currWeekDay - 1 days when the final day is Tuesday through
-            // Saturday.
+            // Pulls the index back by currWeekDay - 1 days when the final day is Monday through
+            // Friday.
             if (currWeekDay > 1 && currWeekDay < 7)
             {
                 nextRunDay = nextRunDay - (currWeekDay - 1);
