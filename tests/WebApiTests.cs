@@ -46,6 +46,10 @@ public class WebApiTests
                 Assert.Contains("Umsatz nach Region", Text(content));
                 Assert.Contains("Central", Text(content));
             }
+            else if (format == "xls")
+            {
+                Assert.Equal([0xD0, 0xCF, 0x11, 0xE0], content[..4]);
+            }
             else
             {
                 using var package = new ZipArchive(new MemoryStream(content));
@@ -108,6 +112,12 @@ public class WebApiTests
         Assert.Contains("East,700", east);
         Assert.DoesNotContain("West", east);
         Assert.Contains("West,1200.5", new StreamReader(zip.GetEntry(report.name + "_West.csv")!.Open()).ReadToEnd());
+
+        // A failure before any file is named reaches the client as itself.
+        request.FilterData = "not json";
+        var failed = await client.PostAsJsonAsync("/Export/Download", request);
+        Assert.Equal(HttpStatusCode.InternalServerError, failed.StatusCode);
+        Assert.StartsWith("Unexpected character", await failed.Content.ReadAsStringAsync());
     }
 
     [Fact]
@@ -254,7 +264,7 @@ public class WebApiTests
     {
         var stored = App.SaveReport();
         using var client = App.Client();
-        string newReport = $"http://localhost/?workbookId=wb-superstore&siteId={App.SiteId}&tabConfigId={Db.TableauStub.id}&username=alice&contentUrl=default";
+        string newReport = $"https://localhost/?workbookId=wb-superstore&siteId={App.SiteId}&tabConfigId={Db.TableauStub.id}&username=alice&contentUrl=https%3A%2F%2Fsite";
         var request = new HttpRequestMessage(HttpMethod.Post, "/DXXRD/GetDesignerModel") { Content = Form(("reportUrl", newReport)) };
         request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", App.Token());
 
@@ -262,6 +272,7 @@ public class WebApiTests
         Assert.False((bool)model["dataSourceSettings"]!["allowAddDataSource"]!);
         var report = Load((string)model["reportLayout"]!);
         Assert.Equal("wb-superstore", report.Parameters.Single(p => p.Name == "workbookId").Value);
+        Assert.Equal("https://site", report.Parameters.Single(p => p.Name == "contentUrl").Value);
         Assert.Contains("Superstore_Overview", Layout(report));
 
         request = new HttpRequestMessage(HttpMethod.Post, "/DXXRD/GetDesignerModel") { Content = Form(("reportUrl", "http://localhost/?reportId=" + stored.id)) };

@@ -48,14 +48,11 @@ namespace MeldaRo.WebApi.Controllers
                 var userToken = _sessionManager.GetUserToken();
                 Console.WriteLine("User token read from session.");
                 
-                reportUrl += "&access=" + userToken;
+                reportUrl += (reportUrl.Contains('?') ? "&" : "?") + "access=" + userToken;
                 Console.WriteLine("Access token added to ReportUrl.");
-                
-                reportUrl = reportUrl.Replace("https", "http");
-                Console.WriteLine("ReportUrl after replacing HTTPS with HTTP.");
 
               
-                bool isValidUrl = Uri.TryCreate(reportUrl, UriKind.Absolute, out Uri uri) && uri.Scheme == Uri.UriSchemeHttp;
+                bool isValidUrl = Uri.TryCreate(reportUrl, UriKind.Absolute, out Uri uri) && (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps);
                 Console.WriteLine("Is valid URL: " + isValidUrl);
                 
                 if (!isValidUrl)

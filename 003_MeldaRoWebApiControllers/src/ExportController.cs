@@ -146,7 +146,7 @@ public class ExportController : ControllerBase
 
             ((XRControl)report).AllControls<XRControl>().Where(x => x.GetType() != typeof(XRPictureBox)).ToList().ForEach(x =>
             {
-                if (x.ExpressionBindings.Count > 0 || x.GetType() != typeof(XRChart))
+                if (x.ExpressionBindings.Count > 0 || x.GetType() == typeof(XRChart))
                 {
                     bindingsExists = true;
                 }
@@ -203,8 +203,8 @@ public class ExportController : ControllerBase
                     return Ok(csvResult);
 
                 case "xls":
-                    var excelResult = new CustomExcelExport();
-                    binaryDoc = excelResult.ExportToExcel(report);
+                    report.ExportToXls(ms);
+                    binaryDoc = ms.ToArray();
                     base64String = Convert.ToBase64String(binaryDoc);
                     var excel = new
                     {
@@ -442,7 +442,7 @@ public class ExportController : ControllerBase
                 {
                     string report_file_list = reportsParams.ContainsKey(ReportConstants.FILE_LIST) ? reportsParams[ReportConstants.FILE_LIST].Substring(0, reportsParams[ReportConstants.FILE_LIST].LastIndexOf(",")) : "";
                     string[] report_file_array = report_file_list.Split(',');
-                    string zipFilePath = Path.Combine(folderPath, $"{reportsParams[ReportConstants.ZIPREPORTNAME]}.zip");
+                    string zipFilePath = reportsParams.ContainsKey(ReportConstants.ZIPREPORTNAME) ? Path.Combine(folderPath, $"{reportsParams[ReportConstants.ZIPREPORTNAME]}.zip") : "";
                     if (System.IO.File.Exists(zipFilePath))
                     {
                         System.IO.File.Delete(zipFilePath ?? "");

@@ -1,6 +1,6 @@
 // Stand-in for DevExpress Reporting's document engine and exporters: not DevExpress. A report is
 // laid out into pages of text rows (a row per band instance, a cell per control); the exporters
-// write those rows as PDF, XLSX (ClosedXML), DOCX (Open XML SDK), CSV, HTML, and a PNG per page
+// write those rows as PDF, XLSX (ClosedXML), XLS (NPOI), DOCX (Open XML SDK), CSV, HTML, and a PNG per page
 // that shows each row as a bar, since the stand-in renders no fonts.
 using System.IO.Compression;
 using System.Text;
@@ -182,6 +182,22 @@ namespace DevExpress.XtraReports.UI
                 }
             }
             workbook.SaveAs(stream);
+        }
+
+        public static void Xls(IList<Page> pages, Stream stream)
+        {
+            using var workbook = new NPOI.HSSF.UserModel.HSSFWorkbook();
+            var sheet = workbook.CreateSheet("Sheet1");
+            var rows = pages.SelectMany(p => p.Rows).ToList();
+            for (int r = 0; r < rows.Count; r++)
+            {
+                var row = sheet.CreateRow(r);
+                for (int c = 0; c < rows[r].Count; c++)
+                {
+                    row.CreateCell(c).SetCellValue(rows[r][c]);
+                }
+            }
+            workbook.Write(stream, true);
         }
 
         public static void Csv(IList<Page> pages, Stream stream)

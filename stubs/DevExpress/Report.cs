@@ -254,7 +254,8 @@ namespace DevExpress.XtraReports.UI
         public void ExportToPdf(string path) => Export(path, ExportToPdf);
         public void ExportToPdf(Stream stream) => ExportToPdf(stream, null);
         public void ExportToPdf(Stream stream, PdfExportOptions? options) { EnsureDocument(); Exporters.Pdf(Pages, stream); }
-        public void ExportToXls(string path) => Export(path, stream => ExportToXlsx(stream, null));
+        public void ExportToXls(string path) => Export(path, ExportToXls);
+        public void ExportToXls(Stream stream) { EnsureDocument(); Exporters.Xls(Pages, stream); }
         public void ExportToXlsx(string path) => Export(path, stream => ExportToXlsx(stream, null));
         public void ExportToXlsx(Stream stream, XlsxExportOptions? options) { EnsureDocument(); Exporters.Xlsx(Pages, stream, options ?? ExportOptions.Xlsx); }
         public void ExportToCsv(string path) => Export(path, ExportToCsv);

@@ -73,7 +73,7 @@ namespace MeldaRo.ReportEngine.Extensions
 
                 // Regular URL handling path
                 if (Uri.TryCreate(url, UriKind.Absolute, out Uri uri) &&
-                    uri.Scheme == Uri.UriSchemeHttp)
+                    (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps))
                 {
                     ValidateUrlParams(url);
                     return await MultipleWorkbookReportAsync(url, false);

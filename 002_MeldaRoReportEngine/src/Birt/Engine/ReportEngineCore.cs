@@ -79,7 +79,7 @@ namespace MeldaRo.ReportEngine.Birt.Engine
                         report.AllControls<XRControl>().Where(x => x.GetType() != typeof(XRPictureBox))
                             .ToList().ForEach(x =>
                             {
-                                if (x.ExpressionBindings.Count > 0 || x.GetType() != typeof(XRChart))
+                                if (x.ExpressionBindings.Count > 0 || x.GetType() == typeof(XRChart))
                                 {
                                     bindingsExists = true;
                                 }
@@ -247,7 +247,7 @@ namespace MeldaRo.ReportEngine.Birt.Engine
                 report.AllControls<XRControl>().Where(x => true && x.GetType() != typeof(XRPictureBox))
                     .ToList().ForEach(x =>
                     {
-                        if (x.ExpressionBindings.Count > 0 || x.GetType() != typeof(XRChart))
+                        if (x.ExpressionBindings.Count > 0 || x.GetType() == typeof(XRChart))
                         {
                             bindingsExists = true;
                         }
