@@ -46,6 +46,22 @@ public class ReportEngineTests
     }
 
     [Fact]
+    public void Paginated_ExportsEachRunsPagesOnce()
+    {
+        var report = App.SaveReport();
+        var service = App.Get<BirtReportService>();
+        for (int run = 0; run < 2; run++)
+        {
+            var job = OnDemandJob(report.name, "pdf");
+            job[ReportConstants.IS_PAGINATED_REPORT] = "True";
+            job[ReportConstants.PAGINATED_REPORT_DATA] = "[{\"Name\":\"Region\",\"Value\":\"West,East\"}]";
+            service.generateOnDemandReport(job);
+            Assert.Equal(job["filePath"] + ",", job[ReportConstants.FILE_LIST]);
+            Assert.Equal(2, Encoding.Latin1.GetString(File.ReadAllBytes(job["filePath"])).Split("BT /F1").Length - 1);
+        }
+    }
+
+    [Fact]
     public void ExportTypes_MapCodesAndExtensions()
     {
         var storage = App.Get<IStorageService>();
@@ -123,9 +139,13 @@ public class ReportEngineTests
     {
         string firstWeekday = "{\"interval\":1,\"day\":1,\"dayNumber\":1}";
         // 1 August 2026 is a Saturday, 1 June 2026 a Monday, 1 September 2026 a Tuesday.
-        Assert.Equal(new DateTime(2026, 8, 3), Monthly(firstWeekday, new DateTime(2026, 8, 1, 9, 0, 0), new DateTime(2026, 7, 15)));
-        Assert.Equal(new DateTime(2026, 6, 1), Monthly(firstWeekday, new DateTime(2026, 5, 1, 9, 0, 0), new DateTime(2026, 5, 20)));
-        Assert.Equal(new DateTime(2026, 9, 5), Monthly("{\"interval\":1,\"day\":2,\"dayNumber\":1}", new DateTime(2026, 9, 1, 9, 0, 0), new DateTime(2026, 8, 20)));
+        Assert.Equal(new DateTime(2026, 8, 3, 9, 0, 0), Monthly(firstWeekday, new DateTime(2026, 8, 1, 9, 0, 0), new DateTime(2026, 7, 15)));
+        Assert.Equal(new DateTime(2026, 6, 1, 9, 0, 0), Monthly(firstWeekday, new DateTime(2026, 5, 1, 9, 0, 0), new DateTime(2026, 5, 20)));
+        Assert.Equal(new DateTime(2026, 9, 5, 9, 0, 0), Monthly("{\"interval\":1,\"day\":2,\"dayNumber\":1}", new DateTime(2026, 9, 1, 9, 0, 0), new DateTime(2026, 8, 20)));
+        // The last day of a leap February; the 31st after a short month; the 20th of a later start's month.
+        Assert.Equal(new DateTime(2028, 2, 29, 9, 0, 0), Monthly("{\"interval\":1,\"day\":0,\"dayNumber\":-1}", new DateTime(2028, 2, 1, 9, 0, 0), new DateTime(2028, 2, 10)));
+        Assert.Equal(new DateTime(2026, 3, 31, 9, 0, 0), Monthly("{\"interval\":1,\"offset\":31}", new DateTime(2026, 1, 31, 9, 0, 0), new DateTime(2026, 3, 31)));
+        Assert.Equal(new DateTime(2027, 1, 20, 9, 0, 0), Monthly("{\"interval\":2,\"offset\":20}", new DateTime(2027, 1, 10, 9, 0, 0), new DateTime(2026, 12, 13)));
     }
 
     [Fact]
@@ -136,6 +156,11 @@ public class ReportEngineTests
         // Monday 14 December 2026, weekDay "0,2" (Monday and Wednesday): next is Wednesday.
         var next = (DateTime)weekly.Invoke(service, [new DateTime(2026, 12, 14, 12, 0, 0), new DateTime(2026, 1, 1, 0, 0, 0), JObject.Parse("{\"weekDay\":\"0,2\",\"interval\":1}")])!;
         Assert.Equal(new DateTime(2026, 12, 16), next);
+        // Before the start time of day, Monday itself; at 23:00 and later the start is no later than now.
+        var now = DateTime.Now;
+        var start = new DateTime(2026, 1, 1, Math.Min(now.Hour + 1, 23), now.Minute, 0);
+        next = (DateTime)weekly.Invoke(service, [new DateTime(2026, 12, 14, 12, 0, 0), start, JObject.Parse("{\"weekDay\":\"0,2\",\"interval\":1}")])!;
+        Assert.Equal(new DateTime(2026, 12, now.Hour < 23 ? 14 : 16, start.Hour, start.Minute, 0), next);
 
         var config = Db.Config(change: c => c.schedule_data = "{\"weekDays\":true,\"interval\":1}");
         var job = new Dictionary<string, string>();
@@ -215,9 +240,9 @@ public class ReportEngineTests
         var workbook = new DevExpress.Spreadsheet.Workbook();
         workbook.LoadDocument(new MemoryStream(new CustomExcelExport().ExportToExcel(Listing(2, "Orders", "Returns"))));
         var sheets = workbook.Worksheets.ToList();
-        Assert.Equal(3, sheets.Count);
-        Assert.Equal(["Orders-1", "Orders-2"], new[] { 0, 1 }.Select(r => sheets[1].Cells[r, 0].Value.TextValue));
-        Assert.Equal("Returns-2", sheets[2].Cells[1, 0].Value.TextValue);
+        Assert.Equal(2, sheets.Count);
+        Assert.Equal(["Orders-1", "Orders-2"], new[] { 0, 1 }.Select(r => sheets[0].Cells[r, 0].Value.TextValue));
+        Assert.Equal("Returns-2", sheets[1].Cells[1, 0].Value.TextValue);
     }
 
     [Fact]

@@ -53,7 +53,7 @@ public class WebApiTests
             else
             {
                 using var package = new ZipArchive(new MemoryStream(content));
-                string part = format switch { "docx" => "word/document.xml", "ppt" => "ppt/slides/slide1.xml", _ => "xl/worksheets/sheet2.xml" };
+                string part = format switch { "docx" => "word/document.xml", "ppt" => "ppt/slides/slide1.xml", _ => "xl/worksheets/sheet1.xml" };
                 Assert.NotNull(package.GetEntry(part));
             }
         }
@@ -185,7 +185,7 @@ public class WebApiTests
     [Fact]
     public async Task StartEngine_RunsAScheduledJobAndDeliversIt()
     {
-        var (job, config, folder, sftp) = ScheduledJob();
+        var (job, config, folder, sftp) = ScheduledJob(c => c.sftp_ids += ",0");
         await StartEngine(job);
 
         using var db = Db.Context();
@@ -198,6 +198,7 @@ public class WebApiTests
         Assert.True(File.Exists(Path.Combine(App.Outbox, "sftp", sftp.id.ToString(), config.report_name + ".pdf")));
         var history = db.ReportGenerateHistory.Single(x => x.configId == config.config_id);
         Assert.Equal((true, true, "Run-Now", DateTime.Today.AddDays(1)), (history.creationStatus, history.deliveryStatus, history.triggerType, history.nextScheduleRun));
+        Assert.Contains("Deleted SFTP Configuration!", history.sentTo);
         var saved = db.Configure.Single(x => x.config_id == config.config_id);
         Assert.Equal((0, 1L), (saved.status, saved.runs));
     }
@@ -275,10 +276,12 @@ public class WebApiTests
         Assert.Equal("https://site", report.Parameters.Single(p => p.Name == "contentUrl").Value);
         Assert.Contains("Superstore_Overview", Layout(report));
 
+        string token = App.Token();
         request = new HttpRequestMessage(HttpMethod.Post, "/DXXRD/GetDesignerModel") { Content = Form(("reportUrl", "http://localhost/?reportId=" + stored.id)) };
-        request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", App.Token());
+        request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
         var storedReport = Load((string)(await Json(await client.SendAsync(request)))["reportLayout"]!);
         Assert.Equal(stored.id, storedReport.Parameters.Single(p => p.Name == "reportId").Value);
+        Assert.Equal(token, storedReport.Parameters.Single(p => p.Name == "access").Value);
         Assert.Contains(storedReport.AllControls<XRLabel>(), l => l.Text == "Sales by region");
 
         var anonymous = await client.PostAsync("/DXXRD/GetDesignerModel", Form(("reportUrl", newReport)));
@@ -294,6 +297,7 @@ public class WebApiTests
         layout.Parameters.Add(new Parameter { Name = "tabConfigId", Value = Db.TableauStub.id.ToString() });
         layout.Parameters.Add(new Parameter { Name = "contentUrl", Value = "default" });
         layout.Parameters.Add(new Parameter { Name = "username", Value = "alice" });
+        layout.Parameters.Add(new Parameter { Name = "access", Value = "callers-token" });
 
         string id = (string)(await Json(await client.PostAsync("/DXXRD/SaveNewReport", Form(("reportName", name), ("reportLayout", Layout(layout))))))["reportUrl"]!;
         var again = await client.PostAsync("/DXXRD/SaveNewReport", Form(("reportName", name), ("reportLayout", Layout(layout))));
@@ -305,7 +309,9 @@ public class WebApiTests
         await Json(await client.PostAsync("/DXXRD/SaveReport", Form(("reportUrl", id), ("reportLayout", Layout(layout)))));
         using (var db = Db.Context())
         {
-            Assert.Contains("Revised", Encoding.UTF8.GetString(db.Reports.Single(x => x.id == id).layout));
+            string stored = Encoding.UTF8.GetString(db.Reports.Single(x => x.id == id).layout);
+            Assert.Contains("Revised", stored);
+            Assert.DoesNotContain("callers-token", stored);
         }
 
         var urls = await Json(await client.GetAsync("/DXXRD/GetUrls"));

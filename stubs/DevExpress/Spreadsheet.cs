@@ -32,6 +32,8 @@ namespace DevExpress.Spreadsheet
 
         public Worksheet Add() => new(workbook.AddWorksheet());
 
+        public void RemoveAt(int index) => workbook.Worksheet(index + 1).Delete();
+
         public IEnumerator<Worksheet> GetEnumerator() => workbook.Worksheets.Select(x => new Worksheet(x)).GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }

@@ -112,7 +112,9 @@ namespace MeldaRo.ReportEngine.Extensions
 
                 using (MemoryStream memoryStream = new MemoryStream())
                 {
-
+                    // The caller's access token is not stored; loading the report adds the
+                    // current caller's.
+                    report.Parameters.Remove(originalParams.FirstOrDefault(x => x.Name == "access"));
                     report.SaveLayoutToXml(memoryStream);
 
                     var dbReport = (DxReports)null;
@@ -206,6 +208,7 @@ namespace MeldaRo.ReportEngine.Extensions
 
                 using (MemoryStream memoryStream = new MemoryStream())
                 {
+                    report.Parameters.Remove(originalParams.FirstOrDefault(x => x.Name == "access"));
                     report.SaveLayoutToXml(memoryStream);
                     _reportService.SaveReport(new ReportModel()
                     {
@@ -1082,14 +1085,10 @@ namespace MeldaRo.ReportEngine.Extensions
                         if (report.Parameters[i].Name == "access")
                         {
                             report.Parameters.RemoveAt(i);
-                            AddXtraParams(report, "access", accessToken);
                             break;
                         }
-                        else
-                        {
-                            report.Parameters.RemoveAt(i);
-                        }
                     }
+                    AddXtraParams(report, "access", accessToken);
                     JArray images = new JArray();
                     JObject rowdata = new JObject();
 
@@ -1256,10 +1255,10 @@ namespace MeldaRo.ReportEngine.Extensions
                         if (report.Parameters[i].Name == "access")
                         {
                             report.Parameters.RemoveAt(i);
-                            AddXtraParams(report, "access", accessToken);
                             break;
                         }
                     }
+                    AddXtraParams(report, "access", accessToken);
                     AddXtraParams(report, "reportId", reportId);
 
                     JArray images = new JArray();

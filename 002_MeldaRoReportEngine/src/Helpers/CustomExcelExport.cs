@@ -297,6 +297,12 @@ namespace MeldaRo.ReportEngine.Helpers
                 finalWorkbook.Worksheets.Add().CopyFrom(worksheet);
             }
 
+            // The new workbook's own empty sheet goes once the copied sheets are in.
+            if (excelStreams.Count > 0)
+            {
+                finalWorkbook.Worksheets.RemoveAt(0);
+            }
+
             using (var finalStream = new MemoryStream())
             {
                 finalWorkbook.SaveDocument(finalStream, DocumentFormat.Xlsx);

@@ -157,6 +157,7 @@ namespace MeldaRo.ReportEngine.Birt.Engine
                         {
                             Boolean.TryParse(onDemandflag, out onDemand);
                         }
+                    }
 
                         ExportOptions(mainReport);
                         string tempFilePath = String.Empty;
@@ -201,7 +202,6 @@ namespace MeldaRo.ReportEngine.Birt.Engine
                                 Console.WriteLine("Output type not recognized: " + output.ToString());
                                 throw new ArgumentNullException("Output type not recognized: " + output.ToString());
                         }
-                    }
                 }
                 catch (CustomExeption exe)
                 {
@@ -415,7 +415,7 @@ namespace MeldaRo.ReportEngine.Birt.Engine
 
         private string GetTempFolderPath(string fileName)
         {
-            string dirPath = Path.Combine(outputPath, "/Internal");
+            string dirPath = Path.Combine(outputPath, "Internal");
             if(!Directory.Exists(dirPath)) { 
                 Directory.CreateDirectory(dirPath);
             }
@@ -480,7 +480,7 @@ namespace MeldaRo.ReportEngine.Birt.Engine
                 tabConfig.server = jobData[ReportConstants.SERVER];
                 tabConfig.api_version = jobData[ReportConstants.APIVERSION];
                 var workbookDetail = _tableauFactoryService.WorkbookViews(tabConfig, wrkbkIds, item.site_id, jobData[ReportConstants.USERTOKEN]).GetAwaiter().GetResult();
-                if (workbookDetail != null)
+                if (workbookDetail?.Workbook != null)
                 {
                     foreach (View view in workbookDetail.Workbook.Views.View)
                     {
@@ -638,7 +638,9 @@ namespace MeldaRo.ReportEngine.Birt.Engine
                 }
                 else if (reportEnv == "cloud")
                 {
-                    tempFilePath = GetTempFolderPath(data[ReportConstants.SAVEDREPORTNAME] + "." + format);
+                    string internalFilePath = GetTempFolderPath(data[ReportConstants.SAVEDREPORTNAME] + "." + format);
+                    File.Move(tempFilePath, internalFilePath, true);
+                    tempFilePath = internalFilePath;
                     data[ReportConstants.PAGECOUNT] = report.Pages.Count.ToString();
                     if (!onDemand)
                     {

@@ -516,7 +516,9 @@ namespace MeldaRo.ReportEngine.Birt.Service
 
                     // Paginated reports fetch one data set per filter value. RunReportInBackground
                     // appends each set to rootData instead of rendering it, and the main report is
-                    // then rendered once from all collected pages.
+                    // then rendered once from all collected pages. Sets of an earlier run are
+                    // cleared first.
+                    rootData.Clear();
                     List<FilterList> multiReport = JsonConvert.DeserializeObject<List<FilterList>>(jobData[ReportConstants.PAGINATED_REPORT_DATA]);
                     foreach (var report in multiReport)
                     {
@@ -549,8 +551,6 @@ namespace MeldaRo.ReportEngine.Birt.Service
                     }
 
                     OutputType outputType = _storageServcie.getFileOutputType(jobData[ReportConstants.EXPORTTYPE]);
-                    // rootData is an instance field. Sets from earlier paginated runs on this
-                    // service instance are not cleared here, so they stay in the list.
                     _reportEngineCore.GenerateMainReport(jobData[ReportConstants.REPORTNAME], outputType, jobData, rootData, null);
 
                     return false;
@@ -1507,12 +1507,12 @@ namespace MeldaRo.ReportEngine.Birt.Service
                             }
                             // Steps from start_time in fixed hours until the result is past now.
                             // For example, start 08:00, interval 3 and now 13:30 give 14:00. An
-                            // interval of 0 or less never ends.
+                            // interval of 0 or less takes one step only.
                             runDate = startTime;
                             do
                             {
                                 runDate = runDate.AddHours(hourInterval);
-                            } while (runDate < DateTime.Now);
+                            } while (runDate < DateTime.Now && hourInterval > 0);
                             break;
                         case "CUSTOM":
                             runDate = startTime;
@@ -1521,15 +1521,14 @@ namespace MeldaRo.ReportEngine.Birt.Service
                                 if (config.sch_interval != null && config.sch_interval > 0)
                                 {
                                     // Same stepping in minutes. If sch_interval is null or 0,
-                                    // AddMinutes(0) never moves past now and the loop does not
-                                    // end.
+                                    // runDate stays at start_time.
                                     runDate = runDate.AddMinutes(Convert.ToDouble(config.sch_interval));
                                 }
                                 else
                                 {
                                     runDate = runDate.AddMinutes(0);
                                 }
-                            } while (runDate <= DateTime.Now);
+                            } while (runDate <= DateTime.Now && config.sch_interval > 0);
                             break;
                         case "ONCE":
                             runDate = runDate.AddMinutes(afterFlag);
@@ -1615,9 +1614,9 @@ namespace MeldaRo.ReportEngine.Birt.Service
             var entMinute = now.Minute;
             var startHour = startTime.Hour;
             var startMinute = startTime.Minute;
-            // Both hour and minute must be earlier than the start. For example, 09:45 against a
-            // 10:30 start counts as earlier, but 09:45 against 10:15 does not.
-            if (entHour <= startHour && entMinute < startMinute)
+            // Now is earlier than the start time of day. For example, 09:45 is earlier than
+            // both 10:30 and 10:15.
+            if (entHour < startHour || (entHour == startHour && entMinute < startMinute))
             {
                 runDate = runDate.AddDays(min);
             }
@@ -1818,8 +1817,8 @@ namespace MeldaRo.ReportEngine.Birt.Service
                     {
                         var fnd = false;
                         // Every listed SFTP id must parse. A deleted configuration is recorded as
-                        // "Deleted SFTP Configuration!" and the exception is then rethrown, which
-                        // aborts the whole history entry.
+                        // "Deleted SFTP Configuration!"; any other failure aborts the whole
+                        // history entry.
                         long configId = long.Parse(sftpList[i]);
                         SftpConfig sftpInfo = _sftpDAC.getSftpInfo(configId);
                         string toSftpPath = "";
@@ -1879,7 +1878,10 @@ namespace MeldaRo.ReportEngine.Birt.Service
                                 curObj["Status"] = Boolean.Parse("false");
                                 jsonSentInfo.Add(curObj);
                             }
-                            throw new CustomExeption(500, e.Message, e.StackTrace, true);
+                            else
+                            {
+                                throw new CustomExeption(500, e.Message, e.StackTrace, true);
+                            }
                         }
                     }
                     sentObject["SFTP"] = jsonSentInfo;

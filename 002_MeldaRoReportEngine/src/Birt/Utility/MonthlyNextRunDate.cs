@@ -202,14 +202,12 @@ namespace MeldaRo.ReportEngine.Birt.Utility
         public static DateTime SetRunDate(ScheduledJobConfig config, DateTime runDate, DateTime currentTime)
         {
             DateTime nextRunDate = config.StartTime;
-            Dictionary<int, int> monthMap = MonthMap.GetMonthMap();
 
             DateTime tempDate = runDate.Date;
             int startDay = tempDate.Day;
             int monthDateDiff = 0;
 
-            // Month lengths come from a fixed table, so February is always 28 days here.
-            int maxDay = monthMap[tempDate.Month];
+            int maxDay = DateTime.DaysInMonth(tempDate.Year, tempDate.Month);
             int offset = 0;
             int monthOffset = 1;
             bool isNewSchedule = false;
@@ -268,8 +266,8 @@ namespace MeldaRo.ReportEngine.Birt.Utility
                             newStartTime = newStartTime.AddMonths(monthOffset);
                         }
 
-                        newStartTime = newStartTime.AddDays(offset);
-                        tempLastRunDate = newStartTime.Date;
+                        newStartTime = newStartTime.AddDays(Math.Min(offset, DateTime.DaysInMonth(newStartTime.Year, newStartTime.Month)) - newStartTime.Day);
+                        tempLastRunDate = newStartTime;
                         runDate = tempLastRunDate;
                         return runDate;
                     }
@@ -303,10 +301,12 @@ namespace MeldaRo.ReportEngine.Birt.Utility
                     runDate = runDate.AddDays(monthDateDiff);
 
                     // Steps forward by whole intervals until the run is strictly after
-                    // currentTime; an equal time also advances.
+                    // currentTime; an equal time also advances. Each step lands on the offset
+                    // day, or on the last day of a shorter month.
                     while (DateTime.Compare(runDate, currentTime) <= 0)
                     {
                         runDate = runDate.AddMonths(monthOffset);
+                        runDate = runDate.AddDays(Math.Min(offset, DateTime.DaysInMonth(runDate.Year, runDate.Month)) - runDate.Day);
                     }
                 }
                 else
@@ -326,17 +326,18 @@ namespace MeldaRo.ReportEngine.Birt.Utility
                     while (DateTime.Compare(runDate, currentTime) <= 0)
                     {
                         runDate = runDate.AddMonths(monthOffset);
+                        runDate = runDate.AddDays(Math.Min(offset, DateTime.DaysInMonth(runDate.Year, runDate.Month)) - runDate.Day);
                     }
                 }
             }
             else
             {
-                // Weekday-style schedules count from the start date only; runDate's incoming value
-                // is discarded.
-                runDate = nextRunDate.Date;
+                // Weekday-style schedules count from the start date and time only; runDate's
+                // incoming value is discarded.
+                runDate = startDateTime;
 
                 startDay = runDate.Day;
-                maxDay = monthMap[runDate.Month];
+                maxDay = DateTime.DaysInMonth(runDate.Year, runDate.Month);
 
                 int dayValue = scheduleData.day;
                 MonthlyDayOption monthlyDayOptions = (MonthlyDayOption)Enum.Parse(typeof(MonthlyDayOption), dayValue.ToString());
@@ -411,7 +412,7 @@ namespace MeldaRo.ReportEngine.Birt.Utility
                             {
                                 // LAST must be recomputed for each month, since month lengths
                                 // differ.
-                                dayNumberIndex = monthMap[runDate.Month];
+                                dayNumberIndex = DateTime.DaysInMonth(runDate.Year, runDate.Month);
                             }
 
                             if (nextDay < prevDay)
@@ -437,7 +438,7 @@ namespace MeldaRo.ReportEngine.Birt.Utility
 
                             if (MonthlyDayNumber.LAST == dayNumberOptions)
                             {
-                                dayNumberIndex = monthMap[runDate.Month];
+                                dayNumberIndex = DateTime.DaysInMonth(runDate.Year, runDate.Month);
                             }
 
                             monthDateDiff = GetNextWeekDayDiff(runDate, dayNumberIndex, currentWeekDay, dayNumberOptions);
@@ -463,7 +464,7 @@ namespace MeldaRo.ReportEngine.Birt.Utility
 
                             if (MonthlyDayNumber.LAST == dayNumberOptions)
                             {
-                                dayNumberIndex = monthMap[runDate.Month];
+                                dayNumberIndex = DateTime.DaysInMonth(runDate.Year, runDate.Month);
                             }
 
                             if (nextDay < prevDay)
@@ -487,7 +488,7 @@ namespace MeldaRo.ReportEngine.Birt.Utility
 
                             if (MonthlyDayNumber.LAST == dayNumberOptions)
                             {
-                                dayNumberIndex = monthMap[runDate.Month];
+                                dayNumberIndex = DateTime.DaysInMonth(runDate.Year, runDate.Month);
                             }
                             monthDateDiff = GetNextWeekendDayDifference(runDate, dayNumberIndex, currentWeekDay, dayNumberOptions);
 
@@ -512,7 +513,7 @@ namespace MeldaRo.ReportEngine.Birt.Utility
 
                             if (MonthlyDayNumber.LAST == dayNumberOptions)
                             {
-                                dayNumberIndex = monthMap[runDate.Month];
+                                dayNumberIndex = DateTime.DaysInMonth(runDate.Year, runDate.Month);
                             }
 
                             if (nextDay < prevDay)
@@ -536,7 +537,7 @@ namespace MeldaRo.ReportEngine.Birt.Utility
 
                             if (MonthlyDayNumber.LAST == dayNumberOptions)
                             {
-                                dayNumberIndex = monthMap[runDate.Month];
+                                dayNumberIndex = DateTime.DaysInMonth(runDate.Year, runDate.Month);
                             }
 
                             monthDateDiff = GetNextDayDifference(runDate, dayNumberIndex, currentWeekDay, dayNumberOptions, monthlyDayOptions);
