@@ -61,7 +61,7 @@ namespace MeldaRo.Entities
                 return userType;
             }
 
-            throw new ArgumentOutOfRangeException($"Unknown ReportBurstUserType value: {value}");
+            throw new ArgumentOutOfRangeException(nameof(value), $"Unknown ReportBurstUserType value: {value}");
         }
     }
 }

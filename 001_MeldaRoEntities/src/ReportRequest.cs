@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Web;
 
 namespace MeldaRo.Entities
 {
@@ -80,7 +81,7 @@ namespace MeldaRo.Entities
         /// </summary>
         public override string ToString()
         {
-            return "{\"list\": " + (List != null ? List.ToString() : "null") + "}";
+            return "{\"list\": " + (List != null ? "[" + string.Join(", ", List) + "]" : "null") + "}";
         }
     }
 
@@ -94,11 +95,11 @@ namespace MeldaRo.Entities
         public bool? isAllSelected { get; set; }
         /// <summary>
         /// A bool? prints as True, False or an empty string for null. isAllSelected is not written
-        /// out.
+        /// out. Text values are escaped for a JSON string.
         /// </summary>
         public override string ToString()
         {
-            string res = "{\"encodedValue\":\"" + this.EncodedValue + "\", " + "\"name\":\"" + this.Name + "\", " + "\"value\":\"" + this.Value + "\", " + "\"useEncodedValue\":\"" + this.useEncodedValue + "\", " + "\"filterType\":\"" + this.FilterType + "\"}";
+            string res = "{\"encodedValue\":\"" + HttpUtility.JavaScriptStringEncode(this.EncodedValue) + "\", " + "\"name\":\"" + HttpUtility.JavaScriptStringEncode(this.Name) + "\", " + "\"value\":\"" + HttpUtility.JavaScriptStringEncode(this.Value) + "\", " + "\"useEncodedValue\":\"" + this.useEncodedValue + "\", " + "\"filterType\":\"" + HttpUtility.JavaScriptStringEncode(this.FilterType) + "\"}";
             return res;
         }
     }
