@@ -232,7 +232,7 @@ namespace TelreNix.DAC.Implement
                 throw new CustomExeption(400, "Report Object not found");
             }
 
-            if (String.IsNullOrEmpty(report.id.ToString()))
+            if (String.IsNullOrEmpty(report.id))
             {
                 throw new CustomExeption(400, "ReportId is missing");
             }
@@ -321,8 +321,7 @@ namespace TelreNix.DAC.Implement
                 var folder = _db.Folder.SingleOrDefault(x => x.Id == folderId);
                 if (folder != null)
                 {
-                    // The stored time is the server's local DateTime.Now.
-                    folder.UpdatedDate = System.DateTime.Now;
+                    folder.UpdatedDate = updatedDate;
                     _db.SaveChanges();
                     return folder.Id;
                 }
@@ -520,7 +519,7 @@ namespace TelreNix.DAC.Implement
                         Data[ReportConstants.APIVERSION] = config.api_version;
                         // The image keys are added only when image_data is non-empty. Otherwise
                         // they are absent from the dictionary rather than present and empty.
-                        if (config.image_data.Length > 0)
+                        if (!string.IsNullOrEmpty(config.image_data))
                         {
                             Data[ReportConstants.IMAGEURL] = config.image_data;
                             Data[ReportConstants.IMAGES] = config.image_data;
