@@ -7,7 +7,7 @@ namespace DevExpress.Spreadsheet
 {
     public enum DocumentFormat { Xlsx }
 
-    public class Workbook
+    public class Workbook : IDisposable
     {
         private XLWorkbook _workbook = NewWorkbook();
 
@@ -24,6 +24,7 @@ namespace DevExpress.Spreadsheet
         public void LoadDocument(Stream stream) => _workbook = new XLWorkbook(stream);
         public void SaveDocument(string path) => _workbook.SaveAs(path);
         public void SaveDocument(Stream stream, DocumentFormat format) => _workbook.SaveAs(stream);
+        public void Dispose() => _workbook.Dispose();
     }
 
     public class WorksheetCollection(XLWorkbook workbook) : IEnumerable<Worksheet>

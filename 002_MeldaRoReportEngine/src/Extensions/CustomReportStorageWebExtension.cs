@@ -161,7 +161,7 @@ namespace MeldaRo.ReportEngine.Extensions
             }
             catch (Exception ex)
             {
-                throw new DevExpress.XtraReports.Web.ClientControls.FaultException(string.Format(ex.Message));
+                throw new DevExpress.XtraReports.Web.ClientControls.FaultException(ex.Message);
             }
         }
         public override string SetNewData(XtraReport report, string defaultUrl)
@@ -235,7 +235,7 @@ namespace MeldaRo.ReportEngine.Extensions
             }
             catch (Exception ex)
             {
-                throw new DevExpress.XtraReports.Web.ClientControls.FaultException(string.Format(ex.Message));
+                throw new DevExpress.XtraReports.Web.ClientControls.FaultException(ex.Message);
             }
         }
 
@@ -1380,7 +1380,7 @@ namespace MeldaRo.ReportEngine.Extensions
             catch (Exception ex)
             {
                 Console.WriteLine($"Error fetching report URLs: {ex.Message}");
-                return new Dictionary<string, string>();
+                throw new DevExpress.XtraReports.Web.ClientControls.FaultException(ex.Message);
             }
         }
 

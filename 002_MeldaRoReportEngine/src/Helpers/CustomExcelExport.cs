@@ -284,11 +284,11 @@ namespace MeldaRo.ReportEngine.Helpers
         public Byte[] MergeExcelStreams(List<MemoryStream> excelStreams)
         {
 
-            var finalWorkbook = new Workbook();
+            using var finalWorkbook = new Workbook();
 
             foreach (var excelStream in excelStreams)
             {
-                var workbook = new Workbook();
+                using var workbook = new Workbook();
                 workbook.LoadDocument(excelStream);
 
                 var worksheet = workbook.Worksheets[0];

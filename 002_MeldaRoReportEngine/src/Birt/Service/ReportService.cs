@@ -44,6 +44,7 @@ namespace MeldaRo.ReportEngine.Birt.Service
         private string _triggerType_;
         private int concurrentJobs;
         private HashSet<string> currentJobIds = new HashSet<string>();
+        private static readonly object PatUserLock = new object();
         private bool annotateEnabled;
         private string annotateEndpoint;
 
@@ -119,6 +120,7 @@ namespace MeldaRo.ReportEngine.Birt.Service
         {
             long configId = 0;
             int configStatus = 0;
+            bool statusUpdated = false;
             Dictionary<string, string> jobData = null;
 
             try
@@ -212,6 +214,7 @@ namespace MeldaRo.ReportEngine.Birt.Service
                             {
                                 GetReportGenerationAsync(jobData, true).GetAwaiter().GetResult();
                                 CheckAndUpdateConfigStatus(configId, 1, configStatus, jobData);
+                                removeJob(configId.ToString());
                             }
                         }
                         catch (CustomExeption e)
@@ -219,6 +222,7 @@ namespace MeldaRo.ReportEngine.Birt.Service
                             // The config status is reset before the failure is rethrown, so the
                             // schedule still advances when a run fails.
                             CheckAndUpdateConfigStatus(configId, 1, configStatus, jobData);
+                            statusUpdated = true;
                             jobData[ReportConstants.EXCEPTION] = e.ToString();
                             jobData[ReportConstants.CREATIONSTATUS] = "false";
                             LogReportGenerateHistory(jobData);
@@ -230,6 +234,7 @@ namespace MeldaRo.ReportEngine.Birt.Service
                         catch (Exception e)
                         {
                             CheckAndUpdateConfigStatus(configId, 1, configStatus, jobData);
+                            statusUpdated = true;
                             jobData[ReportConstants.EXCEPTION] = e.ToString();
                             jobData[ReportConstants.CREATIONSTATUS] = "false";
                             LogReportGenerateHistory(jobData);
@@ -255,15 +260,15 @@ namespace MeldaRo.ReportEngine.Birt.Service
             catch (CustomExeption e)
 
             {
-                // The outer handlers update the status once more, even when the inner handler
-                // already did so. With configId 0, for example when job data is missing, the
-                // update returns -1 and does nothing.
-                CheckAndUpdateConfigStatus(configId, 1, configStatus, jobData);
+                // The outer handlers update the status unless the inner handler already did so.
+                // With configId 0, for example when job data is missing, the update returns -1
+                // and does nothing.
+                if (!statusUpdated) { CheckAndUpdateConfigStatus(configId, 1, configStatus, jobData); }
                 throw new CustomExeption(e.StatusCode, e.Message, e.Details, true);
             }
             catch (Exception e)
             {
-                CheckAndUpdateConfigStatus(configId, 1, configStatus, jobData);
+                if (!statusUpdated) { CheckAndUpdateConfigStatus(configId, 1, configStatus, jobData); }
                 throw new CustomExeption(500, e.Message, e.StackTrace, true);
             }
         }
@@ -327,17 +332,20 @@ namespace MeldaRo.ReportEngine.Birt.Service
                             // every PAT user stays locked.
                             while (true)
                             {
-                                List<PATUser> pATUser = _patUserDAC.getPATUsersbyServer(jobData[ReportConstants.SERVER], false);
-                                if (pATUser != null && pATUser.Count > 0)
+                                // The first free PAT user is taken and locked. Reading the list
+                                // and setting the lock happen under one lock of this process, so
+                                // two of its workers cannot pick the same user.
+                                lock (PatUserLock)
                                 {
-                                    // The first free PAT user is taken and locked. Reading the
-                                    // list and then setting the lock are separate calls, so two
-                                    // workers can pick the same user in the gap between them.
-                                    PATUser avlpATUser = pATUser[0];
-                                    avlpATUser.Locked = true;
-                                    jobData["DB_TOKEN_ID"] = $"{avlpATUser.Id}";
-                                    _patUserDAC.setPATUserLock(avlpATUser, true);
-                                    break;
+                                    List<PATUser> pATUser = _patUserDAC.getPATUsersbyServer(jobData[ReportConstants.SERVER], false);
+                                    if (pATUser != null && pATUser.Count > 0)
+                                    {
+                                        PATUser avlpATUser = pATUser[0];
+                                        avlpATUser.Locked = true;
+                                        jobData["DB_TOKEN_ID"] = $"{avlpATUser.Id}";
+                                        _patUserDAC.setPATUserLock(avlpATUser, true);
+                                        break;
+                                    }
                                 }
                                 Thread.Sleep(1000);
 
@@ -1276,7 +1284,7 @@ namespace MeldaRo.ReportEngine.Birt.Service
                     streamWriter.Flush();
                     streamWriter.Close();
                 }
-                var httpResponse = (HttpWebResponse)request.GetResponse();
+                using var httpResponse = (HttpWebResponse)request.GetResponse();
 
                 _logger.Info($"Annotation authentication Response Code: {(int)httpResponse.StatusCode}");
                 if (httpResponse.StatusCode == HttpStatusCode.OK)
@@ -1715,6 +1723,7 @@ namespace MeldaRo.ReportEngine.Birt.Service
                         genHistory.pageCount = genhis.pageCount;
                         genHistory.selectedColumns = genhis.selectedColumns;
                         genHistory.exportType = genhis.exportType;
+                        genHistory.distributionType = genhis.distributionType;
                         genHistory.triggerType = genhis.triggerType;
                         genHistory.creationStatus = genhis.exportType == "4" ? false : genhis.creationStatus;
                         genHistory.deliveryStatus = genhis.exportType == "4" ? false : genhis.deliveryStatus;
