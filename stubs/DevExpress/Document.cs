@@ -1,7 +1,7 @@
 // Stand-in for DevExpress Reporting's document engine and exporters: not DevExpress. A report is
 // laid out into pages of text rows (a row per band instance, a cell per control); the exporters
-// write those rows as PDF, XLSX (ClosedXML), XLS (NPOI), DOCX (Open XML SDK), CSV, HTML, and a PNG per page
-// that shows each row as a bar, since the stand-in renders no fonts.
+// write those rows as PDF, XLSX (ClosedXML), XLS (NPOI), DOCX (Open XML SDK), CSV, HTML, and a
+// PNG per page that shows each row as a bar, since the stand-in renders no fonts.
 using System.IO.Compression;
 using System.Text;
 using System.Text.RegularExpressions;
