@@ -162,12 +162,18 @@ public class ReportEngineTests
         next = (DateTime)weekly.Invoke(service, [new DateTime(2026, 12, 14, 12, 0, 0), start, JObject.Parse("{\"weekDay\":\"0,2\",\"interval\":1}")])!;
         Assert.Equal(new DateTime(2026, 12, now.Hour < 23 ? 14 : 16, start.Hour, start.Minute, 0), next);
 
+        var check = service.GetType().GetMethod("CheckAndUpdateConfigStatus", BindingFlags.NonPublic | BindingFlags.Instance)!;
         var config = Db.Config(change: c => c.schedule_data = "{\"weekDays\":true,\"interval\":1}");
         var job = new Dictionary<string, string>();
-        service.GetType().GetMethod("CheckAndUpdateConfigStatus", BindingFlags.NonPublic | BindingFlags.Instance)!
-            .Invoke(service, [(long)config.config_id, 0, 0, job]);
+        check.Invoke(service, [(long)config.config_id, 0, 0, job]);
         int days = DateTime.Today.DayOfWeek switch { DayOfWeek.Friday => 3, DayOfWeek.Saturday => 2, _ => 1 };
         Assert.Equal(DateTime.Today.AddDays(days).ToString("yyyy-MM-dd HH:mm:ss"), job[ReportConstants.NEXTSCHEDULERUN]);
+
+        // A CUSTOM schedule with no interval stays at its past start time.
+        var custom = Db.Config(change: c => { c.frequency = "CUSTOM"; c.schedule_data = "{}"; c.start_time = DateTime.Today.AddDays(-1); });
+        var customJob = new Dictionary<string, string>();
+        Assert.True(Task.Run(() => check.Invoke(service, [(long)custom.config_id, 0, 0, customJob])).Wait(TimeSpan.FromSeconds(10)));
+        Assert.Equal(DateTime.Today.AddDays(-1).ToString("yyyy-MM-dd HH:mm:ss"), customJob[ReportConstants.NEXTSCHEDULERUN]);
     }
 
     [Fact]
