@@ -14,7 +14,7 @@ namespace MeldaRo.Entities.DbModels
     {
         [Key]
         [Column("folder_id")]
-        [DatabaseGenerated(System.ComponentModel.DataAnnotations.Schema.DatabaseGeneratedOption.Identity)]
+        [DatabaseGenerated(DatabaseGeneratedOption.Identity)]
         public long Id { get; set; }
 
         [Column("create_user")]

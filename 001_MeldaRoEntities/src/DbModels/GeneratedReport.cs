@@ -33,19 +33,16 @@ namespace MeldaRo.Entities.DbModels
         /// </summary>
         private DateTime GetParsedDT(string textDT)
         {
-            TimeZoneInfo uTC = TimeZoneInfo.Utc;
-            DateTime convertedTime;
             try
             {
                 // The parsed value has unspecified kind and is treated as already UTC, so the time
                 // is not shifted.
-                convertedTime = TimeZoneInfo.ConvertTimeToUtc(DateTime.ParseExact(textDT, "MM-dd-yyyy_HH_mm_ss", null), uTC);
+                return TimeZoneInfo.ConvertTimeToUtc(DateTime.ParseExact(textDT, "MM-dd-yyyy_HH_mm_ss", null), TimeZoneInfo.Utc);
             }
             catch (Exception)
             {
                 return DateTime.MinValue;
             }
-            return convertedTime;
         }
 
         public GeneratedReport(long config_id, long job_id, string gen_report_name,

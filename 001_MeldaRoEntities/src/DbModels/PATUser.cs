@@ -11,7 +11,7 @@ namespace MeldaRo.Entities.DbModels
     public class PATUser
     {
         [Key]
-        [DatabaseGenerated(System.ComponentModel.DataAnnotations.Schema.DatabaseGeneratedOption.Identity)]
+        [DatabaseGenerated(DatabaseGeneratedOption.Identity)]
         public long Id { get; set; }
 
         [Column("pat_token_name")]
