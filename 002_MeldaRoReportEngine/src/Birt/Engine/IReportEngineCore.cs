@@ -9,9 +9,10 @@ namespace MeldaRo.ReportEngine.Birt.Engine
     public interface IReportEngineCore
     {
         /// <summary>
-        /// Overload taking per-slide filters and series colours, keyed by slide number.
+        /// Overload taking one set of JSON and image inputs per page, numbered from 1; the pages
+        /// are rendered into one report.
         /// </summary>
-        void GenerateMainReport(string reportName, OutputType output, Dictionary<string, string> data, List<(int slideNo, Dictionary<string, string> filters, Dictionary<string, string> seriesColors)> tuple, string commentsData);
+        void GenerateMainReport(string reportName, OutputType output, Dictionary<string, string> data, List<(int pageNumber, Dictionary<string, string> jsonData, Dictionary<string, string> imageData)> tuple, string commentsData);
 
 
         /// <summary>

@@ -244,7 +244,7 @@ namespace MeldaRo.ReportEngine.Birt.Engine
                 }
 
                 Boolean bindingsExists = false;
-                report.AllControls<XRControl>().Where(x => true && x.GetType() != typeof(XRPictureBox))
+                report.AllControls<XRControl>().Where(x => x.GetType() != typeof(XRPictureBox))
                     .ToList().ForEach(x =>
                     {
                         if (x.ExpressionBindings.Count > 0 || x.GetType() == typeof(XRChart))
@@ -299,17 +299,17 @@ namespace MeldaRo.ReportEngine.Birt.Engine
 
                     if (report.AllControls<XRPictureBox>().ToList().Count > 0)
                     {
-                        foreach (XRPictureBox item1 in report.AllControls<XRPictureBox>())
+                        foreach (XRPictureBox pictureBox in report.AllControls<XRPictureBox>())
                         {
-                            if (item1.ExpressionBindings.Count > 0 && ImageColumns.ContainsKey(item1.ExpressionBindings[0].Expression))
+                            if (pictureBox.ExpressionBindings.Count > 0 && ImageColumns.ContainsKey(pictureBox.ExpressionBindings[0].Expression))
                             {
-                                string imageLoc = ImageColumns[item1.ExpressionBindings[0].Expression];
+                                string imageLoc = ImageColumns[pictureBox.ExpressionBindings[0].Expression];
                                 if (imageData.ContainsKey(imageLoc))
                                 {
                                     byte[] bytes = Convert.FromBase64String(imageData[imageLoc]);
                                     DevExpress.Drawing.DXImage image = ByteArrayToImage(bytes);
-                                    item1.ImageSource = new ImageSource(image);
-                                    item1.ImageUrl = "";
+                                    pictureBox.ImageSource = new ImageSource(image);
+                                    pictureBox.ImageUrl = "";
                                 }
                             }
                         }
@@ -327,7 +327,6 @@ namespace MeldaRo.ReportEngine.Birt.Engine
 
                     ExportOptions(report);
                     string tempFilePath = String.Empty;
-                    using var ms = new MemoryStream();
 
                     switch (output)
                     {
@@ -401,14 +400,14 @@ namespace MeldaRo.ReportEngine.Birt.Engine
             StorageConfig store = _dBReportService.GetStorageConfig();
             outputPath = store.ReportsOutputPath;
             string OutputPath = outputPath.EndsWith(Path.DirectorySeparatorChar.ToString()) || outputPath.EndsWith(Path.AltDirectorySeparatorChar.ToString()) ? outputPath : outputPath + Path.DirectorySeparatorChar;
-            string pptTemplatePath = Path.Combine(OutputPath, data[ReportConstants.FOLDERPATH]);
-            var directory = new DirectoryInfo(pptTemplatePath);
+            string folderPath = Path.Combine(OutputPath, data[ReportConstants.FOLDERPATH]);
+            var directory = new DirectoryInfo(folderPath);
             if (!directory.Exists)
             {
                 directory.Create();
             }
             Console.WriteLine("Saved Report Name : {0}", data[ReportConstants.SAVEDREPORTNAME]);
-            return Path.Combine(pptTemplatePath, data[ReportConstants.SAVEDREPORTNAME]);
+            return Path.Combine(folderPath, data[ReportConstants.SAVEDREPORTNAME]);
         }
 
 
@@ -419,8 +418,7 @@ namespace MeldaRo.ReportEngine.Birt.Engine
             if(!Directory.Exists(dirPath)) { 
                 Directory.CreateDirectory(dirPath);
             }
-            string actualFile = Path.Combine(dirPath, fileName);
-            return actualFile;
+            return Path.Combine(dirPath, fileName);
         }
 
         private void DeleteUsedFiles()
@@ -474,12 +472,12 @@ namespace MeldaRo.ReportEngine.Birt.Engine
         private Dictionary<string, JArray> FinalJsonData(DxReports item, Dictionary<string, string> jobData, Dictionary<string, string> jsonData, Dictionary<string, string> ImageColumns)
         {
             Dictionary<string, JArray> returnData = new Dictionary<string, JArray>();
-            foreach (string wrkbkIds in item.workbook_id.Split(",").ToArray().ToList())
+            foreach (string workbookId in item.workbook_id.Split(","))
             {
                 var tabConfig = new tableau_config();
                 tabConfig.server = jobData[ReportConstants.SERVER];
                 tabConfig.api_version = jobData[ReportConstants.APIVERSION];
-                var workbookDetail = _tableauFactoryService.WorkbookViews(tabConfig, wrkbkIds, item.site_id, jobData[ReportConstants.USERTOKEN]).GetAwaiter().GetResult();
+                var workbookDetail = _tableauFactoryService.WorkbookViews(tabConfig, workbookId, item.site_id, jobData[ReportConstants.USERTOKEN]).GetAwaiter().GetResult();
                 if (workbookDetail?.Workbook != null)
                 {
                     foreach (View view in workbookDetail.Workbook.Views.View)

@@ -18,7 +18,7 @@ namespace MeldaRo.ReportEngine.Birt.Service
         /// </summary>
         OutputType getFileOutputTypeFromExtension(string exportTypeExtension);
         long updateFolder(long folderId);
-        FolderItem getParentPath(string tabeUserName, string parentID);
+        FolderItem getParentPath(string tabUserName, string parentID);
         void InvokeSftpRequest(string filePath, Dictionary<string, string> jobData);
         /// <summary>
         /// Mails the report recorded under the given generated ID using the given mail ID.

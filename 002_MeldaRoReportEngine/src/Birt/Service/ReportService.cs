@@ -22,7 +22,7 @@ namespace MeldaRo.ReportEngine.Birt.Service
     public class ReportService : IReportService
     {
         private ICustomLogger _logger;
-        private IStorageService _storageServcie;
+        private IStorageService _storageService;
         private TelreNix.DAC.Interface.IExportService _exportService;
         private ITableauFactoryService _tableauService;
         private IRepositoryService _repositoryService;
@@ -41,7 +41,7 @@ namespace MeldaRo.ReportEngine.Birt.Service
         public String rptName = "";
         public String templatesPath = "";
 
-        private string _triggerType_;
+        private string _triggerType;
         private int concurrentJobs;
         private HashSet<string> currentJobIds = new HashSet<string>();
         private static readonly object PatUserLock = new object();
@@ -64,7 +64,7 @@ namespace MeldaRo.ReportEngine.Birt.Service
             TelreNix.DAC.Interface.IPATUserDAC patUserDAC)
         {
             _logger = logger;
-            _storageServcie = storageService;
+            _storageService = storageService;
             _exportService = exportService;
             _tableauService = tableauService;
             _repositoryService = repositoryService;
@@ -143,7 +143,7 @@ namespace MeldaRo.ReportEngine.Birt.Service
                     jobData[ReportConstants.ALLEXPORTTYPE] = "";
 
 
-                    _triggerType_ = triggerType;
+                    _triggerType = triggerType;
                     DateTime iDate = DateTime.UtcNow;
                     jobData[ReportConstants.REPORTGENSTART] = iDate.ToString("yyyy-MM-dd HH:mm:ss");
                     // Status 0 is the only value that lets generation proceed. Any other value is
@@ -320,8 +320,7 @@ namespace MeldaRo.ReportEngine.Birt.Service
                                 PATUser PATUser_to_clean = _patUserDAC.getPATUserbyTokenId(token_id);
                                 if (PATUser_to_clean != null)
                                 {
-                                    PATUser incoming_teleased_patrequestlock = PATUser_to_clean;
-                                    _patUserDAC.setPATUserLock(incoming_teleased_patrequestlock, false);
+                                    _patUserDAC.setPATUserLock(PATUser_to_clean, false);
                                 }
                             }
                         }
@@ -337,13 +336,13 @@ namespace MeldaRo.ReportEngine.Birt.Service
                                 // two of its workers cannot pick the same user.
                                 lock (PatUserLock)
                                 {
-                                    List<PATUser> pATUser = _patUserDAC.getPATUsersbyServer(jobData[ReportConstants.SERVER], false);
-                                    if (pATUser != null && pATUser.Count > 0)
+                                    List<PATUser> freePatUsers = _patUserDAC.getPATUsersbyServer(jobData[ReportConstants.SERVER], false);
+                                    if (freePatUsers != null && freePatUsers.Count > 0)
                                     {
-                                        PATUser avlpATUser = pATUser[0];
-                                        avlpATUser.Locked = true;
-                                        jobData["DB_TOKEN_ID"] = $"{avlpATUser.Id}";
-                                        _patUserDAC.setPATUserLock(avlpATUser, true);
+                                        PATUser freePatUser = freePatUsers[0];
+                                        freePatUser.Locked = true;
+                                        jobData["DB_TOKEN_ID"] = $"{freePatUser.Id}";
+                                        _patUserDAC.setPATUserLock(freePatUser, true);
                                         break;
                                     }
                                 }
@@ -381,9 +380,8 @@ namespace MeldaRo.ReportEngine.Birt.Service
                             UserMapping userMapping = _userMappingDAC.getUserMapping(mappingId);
                             if (userMapping != null)
                             {
-                                UserMapping incomingUserMapping = userMapping;
-                                String filterData = JsonConvert.SerializeObject(JsonConvert.DeserializeObject<FiltersDto>(incomingUserMapping.Filters).List);
-                                JArray mailList = JArray.Parse(JsonConvert.DeserializeObject<JObject>(incomingUserMapping.MailList)["list"].ToString());
+                                String filterData = JsonConvert.SerializeObject(JsonConvert.DeserializeObject<FiltersDto>(userMapping.Filters).List);
+                                JArray mailList = JArray.Parse(JsonConvert.DeserializeObject<JObject>(userMapping.MailList)["list"].ToString());
                                 string joinedMailList = string.Join(";", mailList);
                                 _logger.Info("Filters selected :: " + filterData);
                                 _logger.Info("Email list :: " + joinedMailList);
@@ -412,27 +410,25 @@ namespace MeldaRo.ReportEngine.Birt.Service
                     else
                     {
 
-                        if (long.TryParse(jobData[ReportConstants.MAPPINGID], out long nmappingId))
+                        if (long.TryParse(jobData[ReportConstants.MAPPINGID], out long mappingId))
                         {
 
-                            GroupMapping userMapping = _userMappingDAC.getGroupMapping(nmappingId);
-                            if (userMapping != null)
+                            GroupMapping groupMapping = _userMappingDAC.getGroupMapping(mappingId);
+                            if (groupMapping != null)
                             {
-                                GroupMapping incomingUserMapping = userMapping;
-                                _logger.Info("user map ids :: " + incomingUserMapping.UserMappingList);
+                                _logger.Info("user map ids :: " + groupMapping.UserMappingList);
                                 // UserMappingList is a comma-separated list of user mapping ids.
                                 // Blank or non-numeric entries and missing mappings are skipped
                                 // silently.
-                                foreach (String mapId in incomingUserMapping.UserMappingList.Split(','))
+                                foreach (String mapId in groupMapping.UserMappingList.Split(','))
                                 {
-                                    if (long.TryParse(mapId.Trim(), out long mapintId))
+                                    if (long.TryParse(mapId.Trim(), out long userMappingId))
                                     {
-                                        UserMapping umInner = _userMappingDAC.getUserMapping(mapintId);
-                                        if (umInner != null)
+                                        UserMapping userMapping = _userMappingDAC.getUserMapping(userMappingId);
+                                        if (userMapping != null)
                                         {
-                                            UserMapping incomingInnerUserMapping = umInner;
-                                            String filterData = JsonConvert.SerializeObject(JsonConvert.DeserializeObject<FiltersDto>(incomingInnerUserMapping.Filters).List);
-                                            JArray mailList = JArray.Parse(JsonConvert.DeserializeObject<JObject>(incomingInnerUserMapping.MailList)["list"].ToString());
+                                            String filterData = JsonConvert.SerializeObject(JsonConvert.DeserializeObject<FiltersDto>(userMapping.Filters).List);
+                                            JArray mailList = JArray.Parse(JsonConvert.DeserializeObject<JObject>(userMapping.MailList)["list"].ToString());
                                             string joinedMailList = string.Join(";", mailList);
                                             _logger.Info("Email list :: " + joinedMailList);
                                             _logger.Info("Filters selected :: " + filterData);
@@ -558,7 +554,7 @@ namespace MeldaRo.ReportEngine.Birt.Service
                         }
                     }
 
-                    OutputType outputType = _storageServcie.getFileOutputType(jobData[ReportConstants.EXPORTTYPE]);
+                    OutputType outputType = _storageService.getFileOutputType(jobData[ReportConstants.EXPORTTYPE]);
                     _reportEngineCore.GenerateMainReport(jobData[ReportConstants.REPORTNAME], outputType, jobData, rootData, null);
 
                     return false;
@@ -660,22 +656,22 @@ namespace MeldaRo.ReportEngine.Birt.Service
                 // extension, so each side uses a different lookup.
                 if (!isOnDemand)
                 {
-                    outputType = _storageServcie.getFileOutputType(jobData[ReportConstants.EXPORTTYPE]);
+                    outputType = _storageService.getFileOutputType(jobData[ReportConstants.EXPORTTYPE]);
                 }
                 else
                 {
-                    outputType = _storageServcie.getFileOutputTypeFromExtension(jobData[ReportConstants.EXPORTTYPE]);
+                    outputType = _storageService.getFileOutputTypeFromExtension(jobData[ReportConstants.EXPORTTYPE]);
                 }
 
                 if (!isOnDemand)
                 {
                     _logger.Info("!onDemand in runReportInBackground() ::");
                     jobData["isOnDemand"] = "false";
-                    _storageServcie.setReportFileName(jobData, false);
+                    _storageService.setReportFileName(jobData, false);
                 }
                 else
                 {
-                    _storageServcie.setReportFileName(jobData, true);
+                    _storageService.setReportFileName(jobData, true);
                 }
                 int dataLength;
                 try
@@ -890,14 +886,14 @@ namespace MeldaRo.ReportEngine.Birt.Service
                                 string folderIdString = jobData[ReportConstants.FOLDERID];
                                 long folderId = -1;
                                 if (!String.IsNullOrEmpty(folderIdString)) { folderId = Int64.Parse(folderIdString); }
-                                _storageServcie.updateFolder(folderId);
+                                _storageService.updateFolder(folderId);
                                 // MAIL_EXPORT above zero enables email. Mail is suppressed when
                                 // the generator marked fileSizeExceeded as "true".
                                 if (int.Parse(jobData[ReportConstants.MAIL_EXPORT]) > 0)
                                 {
                                     if (!jobData.ContainsKey("fileSizeExceeded") || !"true".Equals(jobData["fileSizeExceeded"].ToLower()))
                                     {
-                                        _storageServcie.SendEmailById(genReport, int.Parse(jobData[ReportConstants.MAIL_ID]), jobData);
+                                        _storageService.SendEmailById(genReport, int.Parse(jobData[ReportConstants.MAIL_ID]), jobData);
                                     }
                                 }
                                 LogReportGenerateHistory(jobData);
@@ -910,12 +906,12 @@ namespace MeldaRo.ReportEngine.Birt.Service
                                 // FILE_LIST is a comma list with a trailing comma that is cut off
                                 // here. A list with no comma makes LastIndexOf return -1, and
                                 // Substring then throws.
-                                string filelist = jobData[ReportConstants.FILE_LIST].Substring(0, jobData[ReportConstants.FILE_LIST].LastIndexOf(","));
-                                _logger.Info("fileList: " + filelist);
-                                var fileList = filelist.Split(",").ToList();
-                                string zippedFile = filepath + jobData[ReportConstants.SAVEDREPORTNAME] + ".zip"; ;
+                                string joinedFileList = jobData[ReportConstants.FILE_LIST].Substring(0, jobData[ReportConstants.FILE_LIST].LastIndexOf(","));
+                                _logger.Info("fileList: " + joinedFileList);
+                                var fileList = joinedFileList.Split(",").ToList();
+                                string zippedFile = filepath + jobData[ReportConstants.SAVEDREPORTNAME] + ".zip";
                                 bool encrypted = false;
-                                string pgFilePath = null;
+                                string compressedFilePath = null;
 
                                 try
                                 {
@@ -933,17 +929,17 @@ namespace MeldaRo.ReportEngine.Birt.Service
 
 
                                 // The output is zipped when encryption is on, or when several
-                                // export types are combined into one mail. Otherwise pgFilePath
-                                // stays null for the SFTP upload.
+                                // export types are combined into one mail. Otherwise
+                                // compressedFilePath stays null for the SFTP upload.
                                 if (encrypted)
                                 {
-                                    pgFilePath = _reportEngineCore.CompressFile(fileList, zippedFile, encrypted, encrypted, jobData["encryptionPassword"]);
+                                    compressedFilePath = _reportEngineCore.CompressFile(fileList, zippedFile, encrypted, encrypted, jobData["encryptionPassword"]);
                                 }
                                 else if (!encrypted && (!"true".Equals(jobData[ReportConstants.SEPARATEMAIL].ToLower()) && int.Parse(jobData[ReportConstants.EXPORTLENGTH]) > 1))
                                 {
-                                    pgFilePath = _reportEngineCore.CompressFile(fileList, zippedFile, false, false);
+                                    compressedFilePath = _reportEngineCore.CompressFile(fileList, zippedFile, false, false);
                                 }
-                                _reportEngineCore.UploadFileToSftp(jobData, pgFilePath);
+                                _reportEngineCore.UploadFileToSftp(jobData, compressedFilePath);
                                 // The check looks up the zip path as a dictionary key, which is
                                 // never written, so ZIPFILEPATH is set on every pass.
                                 if (!jobData.ContainsKey(zippedFile) || jobData[zippedFile] == null)
@@ -956,13 +952,13 @@ namespace MeldaRo.ReportEngine.Birt.Service
                                 string folderIdString = jobData[ReportConstants.FOLDERID];
                                 long folderId = -1;
                                 if (!String.IsNullOrEmpty(folderIdString)) { folderId = Int64.Parse(folderIdString); }
-                                _storageServcie.updateFolder(folderId);
+                                _storageService.updateFolder(folderId);
                                 _logger.Info("Call to Send Mail: ");
                                 if (int.Parse(jobData[ReportConstants.MAIL_EXPORT]) > 0)
                                 {
                                     if (!jobData.ContainsKey("fileSizeExceeded") || !"true".Equals(jobData["fileSizeExceeded"].ToLower()))
                                     {
-                                        _storageServcie.SendEmailById(genReport, int.Parse(jobData[ReportConstants.MAIL_ID]), jobData);
+                                        _storageService.SendEmailById(genReport, int.Parse(jobData[ReportConstants.MAIL_ID]), jobData);
                                     }
                                 }
                                 LogReportGenerateHistory(jobData);
@@ -996,7 +992,6 @@ namespace MeldaRo.ReportEngine.Birt.Service
         /// </summary>
         private Dictionary<string, string> HandleDuplicateColumns(Dictionary<string, string> jsonDataList)
         {
-            Dictionary<string, string> newJsonDataList = new Dictionary<string, string>();
             List<string> columnsList = new List<string>();
             JObject result = new JObject();
 
@@ -1206,11 +1201,11 @@ namespace MeldaRo.ReportEngine.Birt.Service
         {
             // Draws an integer in roughly [10000, 10000000] by scaling NextDouble; e.g. NextDouble
             // 0.5 gives 0.5 * 9990001 + 10000 = 5005000.5, floored to 5005000.
-            double x = (int)(10000);
-            double y = (int)(10000000);
+            double x = 10000;
+            double y = 10000000;
             // A new Random is created on every call, so two calls within the same clock tick can
             // return the same number.
-            double randomNumber = (double)(new Random().NextDouble() * (y - x + 1d) + x);
+            double randomNumber = new Random().NextDouble() * (y - x + 1d) + x;
 
             return (int)Math.Floor(randomNumber);
         }
@@ -1222,7 +1217,6 @@ namespace MeldaRo.ReportEngine.Birt.Service
             // client's zone.
             int clientOffsetInt = int.Parse(clientOffset);
             DateTime serverDate = DateTime.Now;
-            DateTime utcDate = DateTime.UtcNow;
 
             return serverDate.AddMinutes(-serverDate.TimeOfDay.TotalMinutes + clientOffsetInt);
         }
@@ -1329,12 +1323,12 @@ namespace MeldaRo.ReportEngine.Birt.Service
                 using (var streamResponse = response.GetResponseStream())
                 using (var streamReader = new StreamReader(streamResponse))
                 {
-                    var something = streamReader.ReadToEnd();
+                    var responseBody = streamReader.ReadToEnd();
                     int status_code = (int)response.StatusCode;
                     if (status_code == 200)
                     {
-                        comments = GenerateCommentsJSON(something);
-                        _logger.Info("Fetching Comments Response : " + something);
+                        comments = GenerateCommentsJSON(responseBody);
+                        _logger.Info("Fetching Comments Response : " + responseBody);
                     }
                     else
                     {
@@ -1489,7 +1483,7 @@ namespace MeldaRo.ReportEngine.Birt.Service
                                     EndTime = config.end_time,
                                     ScheduleData = Newtonsoft.Json.JsonConvert.SerializeObject(scheduleData)
                                 };
-                                runDate = MonthlyNextRunDate.SetRunDate(schedule, runDate, new DateTime(basicRunDate.Ticks));
+                                runDate = MonthlyNextRunDate.SetRunDate(schedule, runDate, basicRunDate);
                             }
                             break;
 
@@ -1547,8 +1541,7 @@ namespace MeldaRo.ReportEngine.Birt.Service
                     }
 
                     basicRunDate = runDate;
-                    var jdkBasicRunDate = new DateTime(basicRunDate.Ticks);
-                    string scheduleRunDate = jdkBasicRunDate.ToString("yyyy-MM-dd HH:mm:ss");
+                    string scheduleRunDate = basicRunDate.ToString("yyyy-MM-dd HH:mm:ss");
                     jobData[ReportConstants.NEXTSCHEDULERUN] = scheduleRunDate;
                     _logger.Info("Next computed date: " + scheduleRunDate);
                     if (afterFlag == 1)
@@ -1594,7 +1587,7 @@ namespace MeldaRo.ReportEngine.Birt.Service
         {
             // weekDay values are shifted by +2 with 8 wrapping to 1. For example, "0,5" becomes
             // [2,7].
-            var weekDays = ((string)scheduleData.Value<string>("weekDay")).Split(',')
+            var weekDays = scheduleData.Value<string>("weekDay").Split(',')
                                 .Select(day => int.Parse(day) + 2)
                                 .Select(day => day == 8 ? 1 : day)
                                 .OrderBy(day => day)
@@ -1618,13 +1611,13 @@ namespace MeldaRo.ReportEngine.Birt.Service
             }
 
             var now = DateTime.Now;
-            var entHour = now.Hour;
-            var entMinute = now.Minute;
+            var nowHour = now.Hour;
+            var nowMinute = now.Minute;
             var startHour = startTime.Hour;
             var startMinute = startTime.Minute;
             // Now is earlier than the start time of day. For example, 09:45 is earlier than
             // both 10:30 and 10:15.
-            if (entHour < startHour || (entHour == startHour && entMinute < startMinute))
+            if (nowHour < startHour || (nowHour == startHour && nowMinute < startMinute))
             {
                 runDate = runDate.AddDays(min);
             }
@@ -1797,9 +1790,8 @@ namespace MeldaRo.ReportEngine.Birt.Service
 
                     if (mailTable != null)
                     {
-                        MailTable incomingMail = mailTable;
                         JObject jsonObject = new JObject();
-                        jsonObject["To"] = incomingMail.to_address;
+                        jsonObject["To"] = mailTable.to_address;
                         jsonObject["Status"] = jobData.ContainsKey(ReportConstants.MAILDELIVERYSTATUS) ? Boolean.Parse(jobData[ReportConstants.MAILDELIVERYSTATUS]) : false;
                         jsonToSentInfo.Add(jsonObject);
                         sentObject["Emails"] = jsonToSentInfo;
@@ -1824,7 +1816,7 @@ namespace MeldaRo.ReportEngine.Birt.Service
 
                     for (int i = 0; i < sftpList.Count; i++)
                     {
-                        var fnd = false;
+                        var configDeleted = false;
                         // Every listed SFTP id must parse. A deleted configuration is recorded as
                         // "Deleted SFTP Configuration!"; any other failure aborts the whole
                         // history entry.
@@ -1838,13 +1830,13 @@ namespace MeldaRo.ReportEngine.Birt.Service
                         }
                         else
                         {
-                            fnd = true;
+                            configDeleted = true;
                         }
 
                         JObject curObj = new JObject();
                         try
                         {
-                            if (fnd)
+                            if (configDeleted)
                             {
                                 throw new CustomExeption(500, "Config Deleted", "", true);
                             }
@@ -1865,7 +1857,7 @@ namespace MeldaRo.ReportEngine.Birt.Service
                                     }
                                     catch (Exception e)
                                     {
-                                        curObj["Status"] = Boolean.Parse("false");
+                                        curObj["Status"] = false;
                                         _logger.Info($"Error setting status for SFTP for id {configId}");
                                         throw new CustomExeption(500, $"Error setting status for SFTP for id {configId}", e.StackTrace, true);
                                     }
@@ -1881,10 +1873,10 @@ namespace MeldaRo.ReportEngine.Birt.Service
                         catch (Exception e)
                         {
                             _logger.Info($"SFTP Config with id: {configId} NOT FOUND");
-                            if (fnd)
+                            if (configDeleted)
                             {
                                 curObj["To"] = "Deleted SFTP Configuration!";
-                                curObj["Status"] = Boolean.Parse("false");
+                                curObj["Status"] = false;
                                 jsonSentInfo.Add(curObj);
                             }
                             else
@@ -1913,8 +1905,7 @@ namespace MeldaRo.ReportEngine.Birt.Service
                 reportGenerateHistory.sentTo = sentObject.ToString();
                 reportGenerateHistory.reportSize = jobData.ContainsKey("reportSize") ? jobData["reportSize"] : "";
 
-                var engineHostName = GetEngineHostName();
-                reportGenerateHistory.haNode = engineHostName;
+                reportGenerateHistory.haNode = GetEngineHostName();
                 // ROWCOUNT and PAGECOUNT are required. Empty-data runs never set ROWCOUNT, so they
                 // fail here unless it was set elsewhere.
                 reportGenerateHistory.rowCount = int.Parse(jobData[ReportConstants.ROWCOUNT]);
@@ -1922,12 +1913,12 @@ namespace MeldaRo.ReportEngine.Birt.Service
                 reportGenerateHistory.selectedColumns = jobData.ContainsKey(ReportConstants.COLUMNSEXPORTED) ?
                                 jobData[ReportConstants.COLUMNSEXPORTED] : "";
                 // Any trigger other than "Run-Now" is recorded as "Burst". On-demand runs never
-                // set _triggerType_, so they get "Burst" or the value left over from the last
+                // set _triggerType, so they get "Burst" or the value left over from the last
                 // scheduled run.
-                if (_triggerType_ != null && _triggerType_.Equals("Run-Now"))
+                if (_triggerType != null && _triggerType.Equals("Run-Now"))
 
                 {
-                    reportGenerateHistory.triggerType = _triggerType_;
+                    reportGenerateHistory.triggerType = _triggerType;
 
                 }
                 else

@@ -6,10 +6,10 @@ using MeldaRo.Entities.DbModels;
 namespace MeldaRo.ReportEngine.Birt.Service;
 public class RepositoryService : IRepositoryService
 {
-	TelreNix.DAC.Interface.IReportService _reportServiceFactory;
-    public RepositoryService(TelreNix.DAC.Interface.IReportService reportServiceFactory) 
+	TelreNix.DAC.Interface.IReportService _dbReportService;
+    public RepositoryService(TelreNix.DAC.Interface.IReportService dbReportService) 
 	{
-        _reportServiceFactory = reportServiceFactory;
+        _dbReportService = dbReportService;
     }
 	/// <summary>
 	/// Builds a GeneratedReport from the job data and returns the id the report service gives back.
@@ -71,7 +71,7 @@ public class RepositoryService : IRepositoryService
         }
         catch (Exception ex)
         {
-            throw new MeldaRo.Entities.CustomExeption(500, "Error parsing encryption flag: " + ex.Message, ex.StackTrace, true);
+            throw new CustomExeption(500, "Error parsing encryption flag: " + ex.Message, ex.StackTrace, true);
         }
     
         Console.WriteLine("Inside SaveGeneratedReportName() : " + jobData[ReportConstants.EXPORTTYPE]);
@@ -100,15 +100,14 @@ public class RepositoryService : IRepositoryService
 
         long reportConfigId = Int64.Parse(jobData[ReportConstants.CONFIGID]);
         long reportJobId = Int64.Parse(jobData[ReportConstants.JOBID]);
-        string reportName = fileName;
         // A folder id of zero or below is stored as null, meaning the report is kept outside any
         // folder.
-        long? folderId = Int64.Parse(jobData[ReportConstants.FOLDERID]) > 0 ? (long?)Int64.Parse(jobData[ReportConstants.FOLDERID]) : null;
+        long? folderId = Int64.Parse(jobData[ReportConstants.FOLDERID]) > 0 ? Int64.Parse(jobData[ReportConstants.FOLDERID]) : null;
         string folderPath = jobData[ReportConstants.FOLDERPATH];
         string reportGenerationDatetime = jobData[ReportConstants.REPORTGENERATEDATETIME];
 
-        GeneratedReport generatedReport = new GeneratedReport(reportConfigId, reportJobId, reportName, folderId, folderPath, reportGenerationDatetime);
-        return _reportServiceFactory.saveGeneratedReportName(generatedReport);
+        GeneratedReport generatedReport = new GeneratedReport(reportConfigId, reportJobId, fileName, folderId, folderPath, reportGenerationDatetime);
+        return _dbReportService.saveGeneratedReportName(generatedReport);
     }
 }
 //utility for (OutputType) enum to string

@@ -99,9 +99,9 @@ namespace MeldaRo.ReportEngine.Birt.Service
         /// The user's folder with id parentID and its parent folder; null when the user has no
         /// such folder.
         /// </summary>
-        public FolderItem getParentPath(string tabeUserName, string parentID)
+        public FolderItem getParentPath(string tabUserName, string parentID)
         {
-            var folders = _folderDAC.getFoldersbyTabUserName(tabeUserName);
+            var folders = _folderDAC.getFoldersbyTabUserName(tabUserName);
             var folder = folders.FirstOrDefault(f => f.Id.ToString() == parentID);
             if (folder == null)
             {

@@ -253,7 +253,6 @@ namespace MeldaRo.ReportEngine.Birt.Utility
                     // With interval above one, a current time before both StartTime and EndTime
                     // returns immediately without the catch-up loop below.
                     offset = scheduleData.offset;
-                    DateTime tempLastRunDate = newStartTime.Date;
 
                     // current date based on start date set by user
                     if (currentTime != DateTime.MinValue &&
@@ -267,16 +266,12 @@ namespace MeldaRo.ReportEngine.Birt.Utility
                         }
 
                         newStartTime = newStartTime.AddDays(Math.Min(offset, DateTime.DaysInMonth(newStartTime.Year, newStartTime.Month)) - newStartTime.Day);
-                        tempLastRunDate = newStartTime;
-                        runDate = tempLastRunDate;
-                        return runDate;
+                        return newStartTime;
                     }
 
                     tempStartTime = newStartTime.Date;
                     newStartTime = tempStartTime.AddHours(nextRunHours);
                     newStartTime = newStartTime.AddMinutes(nextRunMinutes);
-                    newStartTime = newStartTime.AddSeconds(0);
-                    newStartTime = newStartTime.AddMilliseconds(0);
 
                     startDay = newStartTime.Day;
 
@@ -344,9 +339,8 @@ namespace MeldaRo.ReportEngine.Birt.Utility
                 int dayNumberValue = scheduleData.dayNumber;
                 MonthlyDayNumber dayNumberOptions = (MonthlyDayNumber)Enum.Parse(typeof(MonthlyDayNumber), dayNumberValue.ToString());
                 int dayNumberIndex = (int)dayNumberOptions;
-                // MonthlyDayNumber value -1 marks LAST; it is replaced by the start month's length
-                // so the helpers target the final day.
-                if (dayNumberIndex == -1)
+                // LAST is replaced by the start month's length so the helpers target the final day.
+                if (MonthlyDayNumber.LAST == dayNumberOptions)
                 {
                     dayNumberIndex = maxDay;
                 }
