@@ -49,7 +49,7 @@ public class CustomHeader
         // 800-unit page width.
         lab.LocationF = new PointF(250, 30);
         lab.AutoWidth = true;
-        lab.Font = new DevExpress.Drawing.DXFont("Header", 13, DevExpress.Drawing.DXFontStyle.Bold); ;
+        lab.Font = new DevExpress.Drawing.DXFont("Header", 13, DevExpress.Drawing.DXFontStyle.Bold);
         lab.TextAlignment = TextAlignment.MiddleCenter;
         return lab;
     }

@@ -31,19 +31,18 @@ namespace MeldaRo.ReportEngine.Extensions
     public class CustomReportStorageWebExtension : ReportStorageWebExtension
     {
         IReportService? _reportService;
-        ITableauFactoryService? hClient;
-        ITabConfigDAC? _dbtableauService;
+        ITableauFactoryService? _tableauService;
+        ITabConfigDAC? _tabConfigDAC;
         private readonly IHttpContextAccessor _httpContextAccessor;
         private const int PageWidth = 800;
         private const int PageHeight = 700;
         private const float Margin = 20f;
 
-        public CustomReportStorageWebExtension(IReportService rp, ITableauFactoryService _http,ITabConfigDAC dbtableauService, IHttpContextAccessor httpContextAccessor)
+        public CustomReportStorageWebExtension(IReportService reportService, ITableauFactoryService tableauService,ITabConfigDAC tabConfigDAC, IHttpContextAccessor httpContextAccessor)
         {
-            _reportService = rp;
-            hClient = _http;
-            _dbtableauService = dbtableauService;
-            _httpContextAccessor = httpContextAccessor;
+            _reportService = reportService;
+            _tableauService = tableauService;
+            _tabConfigDAC = tabConfigDAC;
             _httpContextAccessor = httpContextAccessor;
         }
         public override bool IsValidUrl(string url)
@@ -91,19 +90,16 @@ namespace MeldaRo.ReportEngine.Extensions
         {
             try
             {
-                var displayName = CultureInfo.GetCultureInfo("hi-IN").DisplayName;
 
                 ParameterCollection originalParams = report.Parameters;
                 Parameter workbookIdParam = originalParams.FirstOrDefault(x => x.Name == "workbookId");
                 Parameter siteIdParam = originalParams.FirstOrDefault(x => x.Name == "siteId");
-                Parameter workbookNameParam = originalParams.FirstOrDefault(x => x.Name == "workbookName");
                 Parameter existingReportId = originalParams.FirstOrDefault(x => x.Name == "reportId");
                 Parameter userIdParam = originalParams.FirstOrDefault(x => x.Name == "username");
                 Parameter tabConfigIdparam = originalParams.FirstOrDefault(x => x.Name == "tabConfigId");
                 Parameter contentUrlParam = originalParams.FirstOrDefault(x => x.Name == "contentUrl");
-                var wrkid = workbookIdParam != null ? workbookIdParam.Value.ToString() : null;
+                var workbookId = workbookIdParam != null ? workbookIdParam.Value.ToString() : null;
                 var siteId = siteIdParam != null ? siteIdParam.Value.ToString() : null;
-                var wrkname = workbookNameParam != null ? workbookNameParam.Value.ToString() : null;
                 var reportId = existingReportId != null ? existingReportId.Value.ToString() : null;
 
                 int tabConfigid = tabConfigIdparam != null ? Convert.ToInt32(tabConfigIdparam.Value) : 0;
@@ -117,7 +113,7 @@ namespace MeldaRo.ReportEngine.Extensions
                     report.Parameters.Remove(originalParams.FirstOrDefault(x => x.Name == "access"));
                     report.SaveLayoutToXml(memoryStream);
 
-                    var dbReport = (DxReports)null;
+                    DxReports? dbReport = null;
 
                     if (!string.IsNullOrEmpty(reportId))
                     {
@@ -133,7 +129,7 @@ namespace MeldaRo.ReportEngine.Extensions
 
                             layout = memoryStream.ToArray(),
                             display_name = "New Report",
-                            workbook_id = wrkid,
+                            workbook_id = workbookId,
                             site_id = siteId,
                             created_at = DateTime.Now,
                             deleted = false,
@@ -168,8 +164,8 @@ namespace MeldaRo.ReportEngine.Extensions
         {
             try
             {
-                var dbReport = (DxReports)null;
-                var dbTemplate = (Templates)null;
+                DxReports? dbReport = null;
+                Templates? dbTemplate = null;
 
                 if (!string.IsNullOrEmpty(defaultUrl))
                 {
@@ -179,27 +175,25 @@ namespace MeldaRo.ReportEngine.Extensions
                 }
                 else
                 {
-                    throw new DevExpress.XtraReports.Web.ClientControls.FaultException(string.Format("Report Name is missing"));
+                    throw new DevExpress.XtraReports.Web.ClientControls.FaultException("Report Name is missing");
                 }
 
-                dbTemplate = dbReport != null ? null : !string.IsNullOrEmpty(defaultUrl) ? _reportService.GetReportTemplateByName(defaultUrl) : throw new DevExpress.XtraReports.Web.ClientControls.FaultException(string.Format("Report Name is missing"));
+                dbTemplate = dbReport != null ? null : !string.IsNullOrEmpty(defaultUrl) ? _reportService.GetReportTemplateByName(defaultUrl) : throw new DevExpress.XtraReports.Web.ClientControls.FaultException("Report Name is missing");
 
                 if (dbReport != null || dbTemplate != null)
                 {
-                    throw new DevExpress.XtraReports.Web.ClientControls.FaultException(string.Format("Report Name already exists"));
+                    throw new DevExpress.XtraReports.Web.ClientControls.FaultException("Report Name already exists");
                 }
                 ParameterCollection originalParams = report.Parameters;
 
                 Parameter workbookIdParam = originalParams.FirstOrDefault(x => x.Name == "workbookId");
                 Parameter siteIdParam = originalParams.FirstOrDefault(x => x.Name == "siteId");
-                Parameter workbookNameParam = originalParams.FirstOrDefault(x => x.Name == "workbookName");
                 Parameter existingReportId = originalParams.FirstOrDefault(x => x.Name == "reportId");
                 Parameter userIdParam = originalParams.FirstOrDefault(x => x.Name == "username");
                 Parameter tabConfigIdparam = originalParams.FirstOrDefault(x => x.Name == "tabConfigId");
                 Parameter contentUrlParam = originalParams.FirstOrDefault(x => x.Name == "contentUrl");
-                var wrkid = workbookIdParam != null ? workbookIdParam.Value.ToString() : null;
+                var workbookId = workbookIdParam != null ? workbookIdParam.Value.ToString() : null;
                 var siteId = siteIdParam != null ? siteIdParam.Value.ToString() : null;
-                var wrkname = workbookNameParam != null ? workbookNameParam.Value.ToString() : null;
                 var reportId = existingReportId != null ? existingReportId.Value.ToString() : null;
 
                 int tabConfigid = tabConfigIdparam != null ? Convert.ToInt32(tabConfigIdparam.Value) : 0;
@@ -215,7 +209,7 @@ namespace MeldaRo.ReportEngine.Extensions
                         name = defaultUrl,
                         layout = memoryStream.ToArray(),
                         display_name = report.DisplayName,
-                        workbook_id = wrkid,
+                        workbook_id = workbookId,
                         site_id = siteId,
                         created_at = DateTime.Now,
                         deleted = false,
@@ -273,11 +267,11 @@ namespace MeldaRo.ReportEngine.Extensions
                 if (!string.IsNullOrEmpty(workbookId) && !string.IsNullOrEmpty(siteId) && !string.IsNullOrEmpty(accessToken) && wb != null)
                 {
 
-                    var singlebreakUp = await hClient.GetViewsInParallelInWithBatches(wb.Workbook.Views.View, siteId, accessToken,true);
+                    var viewsData = await _tableauService.GetViewsInParallelInWithBatches(wb.Workbook.Views.View, siteId, accessToken,true);
 
                     JArray mergedArray = new JArray();
 
-                    foreach (var viewdata in singlebreakUp)
+                    foreach (var viewdata in viewsData)
                     {
                         if (!string.IsNullOrEmpty(viewdata))
                         {
@@ -287,7 +281,6 @@ namespace MeldaRo.ReportEngine.Extensions
                                 DataTable dataColumns = (DataTable)JsonConvert.DeserializeObject(ReportHelpers.CSVJsonContent(viewdata, ","), typeof(DataTable));
                                 string[] measureValues = new string[dataColumns.Columns.Count - 1];
                                 string column_Name = string.Empty;
-                                string row_Name = string.Empty;
                                 int j = 0;
                                 foreach (var col in dataColumns.Columns)
                                 {
@@ -310,17 +303,17 @@ namespace MeldaRo.ReportEngine.Extensions
                                 {
                                     if (h > 0)
                                     {
-                                        var m = (dtColumnNames.Rows[h][column_Name]).ToString();
+                                        var measureName = (dtColumnNames.Rows[h][column_Name]).ToString();
 
                                         foreach (var measureCol in measureValues)
                                         {
                                             if (!measureCol.Contains("Measure_Value"))
                                             {
-                                                dataTable.Columns.Remove(measureCol + "_" + m);
+                                                dataTable.Columns.Remove(measureCol + "_" + measureName);
                                             }
                                             else
                                             {
-                                                dataTable.Columns[measureCol + "_" + m].ColumnName = (measureCol + "_" + m).Replace("_Measure_Values", string.Empty);
+                                                dataTable.Columns[measureCol + "_" + measureName].ColumnName = (measureCol + "_" + measureName).Replace("_Measure_Values", string.Empty);
                                                 dataTable.AcceptChanges();
                                             }
 
@@ -329,18 +322,18 @@ namespace MeldaRo.ReportEngine.Extensions
                                     }
                                     else
                                     {
-                                        var m = (dtColumnNames.Rows[h][column_Name]).ToString();
+                                        var measureName = (dtColumnNames.Rows[h][column_Name]).ToString();
 
                                         foreach (var measureCol in measureValues)
                                         {
                                             if (measureCol.Contains("Measure_Value"))
                                             {
-                                                dataTable.Columns[measureCol + "_" + m].ColumnName = (measureCol + "_" + m).Replace("_Measure_Values", string.Empty);
+                                                dataTable.Columns[measureCol + "_" + measureName].ColumnName = (measureCol + "_" + measureName).Replace("_Measure_Values", string.Empty);
                                                 dataTable.AcceptChanges();
                                             }
                                             else
                                             {
-                                                dataTable.Columns[measureCol + "_" + m].ColumnName = measureCol + string.Empty;
+                                                dataTable.Columns[measureCol + "_" + measureName].ColumnName = measureCol;
                                                 dataTable.AcceptChanges();
                                             }
 
@@ -375,18 +368,18 @@ namespace MeldaRo.ReportEngine.Extensions
                     foreach (var merger in mergedData)
                     {
                         dynamic rowData = new ExpandoObject();
-                        foreach (var rslt in merger)
+                        foreach (var row in merger)
                         {
-                            foreach (var col in rslt)
+                            foreach (var col in row)
                             {
                                 var colValue = (JProperty)col;
                                 if (int.TryParse(colValue.Value.ToString().Replace(",", string.Empty), out int parsedValue))
                                 {
-                                    (rowData as IDictionary<string, object>).TryAdd(colValue.Name.ToString(), parsedValue);
+                                    (rowData as IDictionary<string, object>).TryAdd(colValue.Name, parsedValue);
                                 }
                                 else
                                 {
-                                    (rowData as IDictionary<string, object>).TryAdd(colValue.Name.ToString(), colValue.Value.ToString());
+                                    (rowData as IDictionary<string, object>).TryAdd(colValue.Name, colValue.Value.ToString());
                                 }
 
                             }
@@ -414,9 +407,9 @@ namespace MeldaRo.ReportEngine.Extensions
                 if (!string.IsNullOrEmpty(workbookId) && !string.IsNullOrEmpty(siteId) && !string.IsNullOrEmpty(accessToken) && wb != null)
                 {
 
-                    var singlebreakUp = await hClient.GetViewsInParallelInWithBatchesV2(wb.Workbook.Views.View, siteId, accessToken, true);
+                    var viewsData = await _tableauService.GetViewsInParallelInWithBatchesV2(wb.Workbook.Views.View, siteId, accessToken, true);
 
-                    foreach (var viewdata in singlebreakUp)
+                    foreach (var viewdata in viewsData)
                     {
 
                         if (!string.IsNullOrEmpty(viewdata.Data))
@@ -427,7 +420,6 @@ namespace MeldaRo.ReportEngine.Extensions
                                 DataTable dataColumns = (DataTable)JsonConvert.DeserializeObject(ReportHelpers.CSVJsonContent(viewdata.Data, ","), typeof(DataTable));
                                 string[] measureValues = new string[dataColumns.Columns.Count - 1];
                                 string column_Name = string.Empty;
-                                string row_Name = string.Empty;
                                 int j = 0;
                                 foreach (var col in dataColumns.Columns)
                                 {
@@ -450,17 +442,17 @@ namespace MeldaRo.ReportEngine.Extensions
                                 {
                                     if (h > 0)
                                     {
-                                        var m = (dtColumnNames.Rows[h][column_Name]).ToString();
+                                        var measureName = (dtColumnNames.Rows[h][column_Name]).ToString();
 
                                         foreach (var measureCol in measureValues)
                                         {
                                             if (!measureCol.Contains("Measure_Value"))
                                             {
-                                                dataTable.Columns.Remove(measureCol + "_" + m);
+                                                dataTable.Columns.Remove(measureCol + "_" + measureName);
                                             }
                                             else
                                             {
-                                                dataTable.Columns[measureCol + "_" + m].ColumnName = (measureCol + "_" + m).Replace("_Measure_Values", string.Empty);
+                                                dataTable.Columns[measureCol + "_" + measureName].ColumnName = (measureCol + "_" + measureName).Replace("_Measure_Values", string.Empty);
                                                 dataTable.AcceptChanges();
                                             }
 
@@ -469,18 +461,18 @@ namespace MeldaRo.ReportEngine.Extensions
                                     }
                                     else
                                     {
-                                        var m = (dtColumnNames.Rows[h][column_Name]).ToString();
+                                        var measureName = (dtColumnNames.Rows[h][column_Name]).ToString();
 
                                         foreach (var measureCol in measureValues)
                                         {
                                             if (measureCol.Contains("Measure_Value"))
                                             {
-                                                dataTable.Columns[measureCol + "_" + m].ColumnName = (measureCol + "_" + m).Replace("_Measure_Values", string.Empty);
+                                                dataTable.Columns[measureCol + "_" + measureName].ColumnName = (measureCol + "_" + measureName).Replace("_Measure_Values", string.Empty);
                                                 dataTable.AcceptChanges();
                                             }
                                             else
                                             {
-                                                dataTable.Columns[measureCol + "_" + m].ColumnName = measureCol + string.Empty;
+                                                dataTable.Columns[measureCol + "_" + measureName].ColumnName = measureCol;
                                                 dataTable.AcceptChanges();
                                             }
 
@@ -559,9 +551,9 @@ namespace MeldaRo.ReportEngine.Extensions
                 var customdataSources = new Dictionary<string, JArray>();
                 if (!string.IsNullOrEmpty(workbookId) && !string.IsNullOrEmpty(siteId) && !string.IsNullOrEmpty(accessToken) && wb != null)
                 {
-                    var singlebreakUp = await hClient.GetViewsInParallelInWithBatchesV2(config, wb.Workbook.Views.View, siteId, accessToken, true);
+                    var viewsData = await _tableauService.GetViewsInParallelInWithBatchesV2(config, wb.Workbook.Views.View, siteId, accessToken, true);
 
-                    foreach (var viewdata in singlebreakUp)
+                    foreach (var viewdata in viewsData)
                     {
 
                         if (!string.IsNullOrEmpty(viewdata.Data))
@@ -572,7 +564,6 @@ namespace MeldaRo.ReportEngine.Extensions
                                 DataTable dataColumns = (DataTable)JsonConvert.DeserializeObject(ReportHelpers.CSVJsonContent(viewdata.Data, ","), typeof(DataTable));
                                 string[] measureValues = new string[dataColumns.Columns.Count - 1];
                                 string column_Name = string.Empty;
-                                string row_Name = string.Empty;
                                 int j = 0;
                                 foreach (var col in dataColumns.Columns)
                                 {
@@ -595,17 +586,17 @@ namespace MeldaRo.ReportEngine.Extensions
                                 {
                                     if (h > 0)
                                     {
-                                        var m = (dtColumnNames.Rows[h][column_Name]).ToString();
+                                        var measureName = (dtColumnNames.Rows[h][column_Name]).ToString();
 
                                         foreach (var measureCol in measureValues)
                                         {
                                             if (!measureCol.Contains("Measure_Value"))
                                             {
-                                                dataTable.Columns.Remove(measureCol + "_" + m);
+                                                dataTable.Columns.Remove(measureCol + "_" + measureName);
                                             }
                                             else
                                             {
-                                                dataTable.Columns[measureCol + "_" + m].ColumnName = (measureCol + "_" + m).Replace("_Measure_Values", string.Empty);
+                                                dataTable.Columns[measureCol + "_" + measureName].ColumnName = (measureCol + "_" + measureName).Replace("_Measure_Values", string.Empty);
                                                 dataTable.AcceptChanges();
                                             }
 
@@ -614,18 +605,18 @@ namespace MeldaRo.ReportEngine.Extensions
                                     }
                                     else
                                     {
-                                        var m = (dtColumnNames.Rows[h][column_Name]).ToString();
+                                        var measureName = (dtColumnNames.Rows[h][column_Name]).ToString();
 
                                         foreach (var measureCol in measureValues)
                                         {
                                             if (measureCol.Contains("Measure_Value"))
                                             {
-                                                dataTable.Columns[measureCol + "_" + m].ColumnName = (measureCol + "_" + m).Replace("_Measure_Values", string.Empty);
+                                                dataTable.Columns[measureCol + "_" + measureName].ColumnName = (measureCol + "_" + measureName).Replace("_Measure_Values", string.Empty);
                                                 dataTable.AcceptChanges();
                                             }
                                             else
                                             {
-                                                dataTable.Columns[measureCol + "_" + m].ColumnName = measureCol + string.Empty;
+                                                dataTable.Columns[measureCol + "_" + measureName].ColumnName = measureCol;
                                                 dataTable.AcceptChanges();
                                             }
 
@@ -705,9 +696,9 @@ namespace MeldaRo.ReportEngine.Extensions
                 var customdataSources = new Dictionary<string, JArray>();
                 if (!string.IsNullOrEmpty(workbookId) && !string.IsNullOrEmpty(siteId) && !string.IsNullOrEmpty(accessToken) && wb != null)
                 {
-                    var singlebreakUp = await hClient.GetViewsInParallelInWithBatchesV2(config, wb.Workbook.Views.View, siteId, accessToken, true);
+                    var viewsData = await _tableauService.GetViewsInParallelInWithBatchesV2(config, wb.Workbook.Views.View, siteId, accessToken, true);
 
-                    foreach (var viewdata in singlebreakUp)
+                    foreach (var viewdata in viewsData)
                     {
 
                         if (!string.IsNullOrEmpty(viewdata.Data))
@@ -718,7 +709,6 @@ namespace MeldaRo.ReportEngine.Extensions
                                 DataTable dataColumns = (DataTable)JsonConvert.DeserializeObject(ReportHelpers.CSVJsonContent(viewdata.Data, ","), typeof(DataTable));
                                 string[] measureValues = new string[dataColumns.Columns.Count - 1];
                                 string column_Name = string.Empty;
-                                string row_Name = string.Empty;
                                 int j = 0;
                                 foreach (var col in dataColumns.Columns)
                                 {
@@ -741,17 +731,17 @@ namespace MeldaRo.ReportEngine.Extensions
                                 {
                                     if (h > 0)
                                     {
-                                        var m = (dtColumnNames.Rows[h][column_Name]).ToString();
+                                        var measureName = (dtColumnNames.Rows[h][column_Name]).ToString();
 
                                         foreach (var measureCol in measureValues)
                                         {
                                             if (!measureCol.Contains("Measure_Value"))
                                             {
-                                                dataTable.Columns.Remove(measureCol + "_" + m);
+                                                dataTable.Columns.Remove(measureCol + "_" + measureName);
                                             }
                                             else
                                             {
-                                                dataTable.Columns[measureCol + "_" + m].ColumnName = (measureCol + "_" + m).Replace("_Measure_Values", string.Empty);
+                                                dataTable.Columns[measureCol + "_" + measureName].ColumnName = (measureCol + "_" + measureName).Replace("_Measure_Values", string.Empty);
                                                 dataTable.AcceptChanges();
                                             }
 
@@ -760,18 +750,18 @@ namespace MeldaRo.ReportEngine.Extensions
                                     }
                                     else
                                     {
-                                        var m = (dtColumnNames.Rows[h][column_Name]).ToString();
+                                        var measureName = (dtColumnNames.Rows[h][column_Name]).ToString();
 
                                         foreach (var measureCol in measureValues)
                                         {
                                             if (measureCol.Contains("Measure_Value"))
                                             {
-                                                dataTable.Columns[measureCol + "_" + m].ColumnName = (measureCol + "_" + m).Replace("_Measure_Values", string.Empty);
+                                                dataTable.Columns[measureCol + "_" + measureName].ColumnName = (measureCol + "_" + measureName).Replace("_Measure_Values", string.Empty);
                                                 dataTable.AcceptChanges();
                                             }
                                             else
                                             {
-                                                dataTable.Columns[measureCol + "_" + m].ColumnName = measureCol + string.Empty;
+                                                dataTable.Columns[measureCol + "_" + measureName].ColumnName = measureCol;
                                                 dataTable.AcceptChanges();
                                             }
 
@@ -842,13 +832,11 @@ namespace MeldaRo.ReportEngine.Extensions
         }
         private async Task<byte[]> SingleWorkbookReportAsync(string url)
         {
-            List<string> workbooks = new List<string>();
 
             Uri settingsURL = new Uri(url);
             NameValueCollection query = HttpUtility.ParseQueryString(settingsURL.Query);
 
             Dictionary<string, string> imageColumns = new Dictionary<string, string>();
-            Dictionary<string, object> MeasureValues = new Dictionary<string, object>();
             Dictionary<string, JArray> Globalfields = new Dictionary<string, JArray>();
             DxReports reportData = null;
             string workbookId = query.Get("workbookId");
@@ -877,7 +865,7 @@ namespace MeldaRo.ReportEngine.Extensions
             {
                 throw new CustomExeption(400, "accessToken is missing");
             }
-            var wb = await hClient.WorkbookViews(workbookId, siteId, accessToken);
+            var wb = await _tableauService.WorkbookViews(workbookId, siteId, accessToken);
             if (wb != null)
             {
                 Globalfields = await LoadReportMetaDataAsyncV2(wb, workbookId, siteId, accessToken, transpose);
@@ -949,24 +937,21 @@ namespace MeldaRo.ReportEngine.Extensions
                         tempReport.SaveLayoutToXml(memoryStr);
                         SetData(tempReport, url);
 
-                        var updateddata = reportData = _reportService.GetReportItem(reportId);
-                        return updateddata?.layout;
+                        return _reportService.GetReportItem(reportId)?.layout;
 
                     }
                 }
             }
         }
 
-        private async Task<byte[]> MultipleWorkbookSubReportAsync(string reportID, string access)
+        private async Task<byte[]> MultipleWorkbookSubReportAsync(string reportId, string access)
         {
             List<string> workbooks = new List<string>();
-            Dictionary<string, object> MeasureValues = new Dictionary<string, object>();
             Dictionary<string, JArray> Globalfields = new Dictionary<string, JArray>();
             Dictionary<string, string> GlobalImages = new Dictionary<string, string>();
             DxReports reportData = null;
 
 
-            string reportId = reportID;
             string workbookId = string.Empty;
             string siteId = string.Empty;
             string accessToken = string.Empty;
@@ -1013,18 +998,16 @@ namespace MeldaRo.ReportEngine.Extensions
             }
             workbooks = workbookId.Split(",").ToList();
             Console.WriteLine("Getting Tableau Details for Sub Report ");
-            var tableauconfigInfo = _dbtableauService.getTableauConfig(Convert.ToInt64(tabConfigId));
+            var tableauconfigInfo = _tabConfigDAC.getTableauConfig(Convert.ToInt64(tabConfigId));
 
             foreach (var wbook in workbooks)
             {
                 Console.WriteLine("Iterating through workbooks ");
 
-                var wb = await hClient.WorkbookViews(tableauconfigInfo, wbook, siteId, accessToken);
+                var wb = await _tableauService.WorkbookViews(tableauconfigInfo, wbook, siteId, accessToken);
                 if (wb != null)
                 {
-                    var regResult = new Dictionary<string, JArray>();
-                    Dictionary<string, string> imageColumns = new Dictionary<string, string>();
-                    regResult = await LoadReportSubRepMetaDataAsyncV2(tableauconfigInfo, wb, workbookId, siteId, accessToken, transpose);
+                    var regResult = await LoadReportSubRepMetaDataAsyncV2(tableauconfigInfo, wb, workbookId, siteId, accessToken, transpose);
                     foreach (var val in wb.Workbook.Views.View)
                     {
                         GlobalImages.Add(wb.Workbook.Name + "_" + val.Name, val.Id);
@@ -1050,7 +1033,7 @@ namespace MeldaRo.ReportEngine.Extensions
                 report = new XtraReport { };
 
                 report.Parameters.Clear();
-                AddXtraParams(report, "workbookId", string.Join(',', workbooks.ToArray()));
+                AddXtraParams(report, "workbookId", string.Join(',', workbooks));
                 AddXtraParams(report, "siteId", siteId);
                 AddXtraParams(report, "access", accessToken);
                 AddXtraParams(report, "transpose", string.IsNullOrEmpty(transpose) ? "0" : transpose);
@@ -1122,7 +1105,6 @@ namespace MeldaRo.ReportEngine.Extensions
             List<string> workbooks = new List<string>();
             Uri settingsURL = new Uri(url);
             NameValueCollection query = HttpUtility.ParseQueryString(settingsURL.Query);
-            Dictionary<string, object> MeasureValues = new Dictionary<string, object>();
             Dictionary<string, JArray> Globalfields = new Dictionary<string, JArray>();
             Dictionary<string, string> GlobalImages = new Dictionary<string, string>();
             Dictionary<string, string> data = new Dictionary<string, string>() { { "filterString", "" }, { "filterValue", "" } }; //Filter Dataset
@@ -1187,16 +1169,14 @@ namespace MeldaRo.ReportEngine.Extensions
             }
             workbooks = workbookId.Split(",").ToList();
 
-            var tableauconfigInfo = _dbtableauService.getTableauConfig(Convert.ToInt64(tabConfigId));
+            var tableauconfigInfo = _tabConfigDAC.getTableauConfig(Convert.ToInt64(tabConfigId));
 
             foreach (var wbook in workbooks)
             {
-                var wb = await hClient.WorkbookViews(tableauconfigInfo, wbook, siteId, accessToken);
+                var wb = await _tableauService.WorkbookViews(tableauconfigInfo, wbook, siteId, accessToken);
                 if (wb != null)
                 {
-                    var regResult = new Dictionary<string, JArray>();
-                    Dictionary<string, string> imageColumns = new Dictionary<string, string>();
-                    regResult = await LoadReportMetaDataAsyncV2(tableauconfigInfo, wb, workbookId, siteId, accessToken, transpose);
+                    var regResult = await LoadReportMetaDataAsyncV2(tableauconfigInfo, wb, workbookId, siteId, accessToken, transpose);
                     foreach (var val in wb.Workbook.Views.View)
                     {
                         GlobalImages.Add(wb.Workbook.Name + "_" + val.Name, val.Id);
@@ -1221,7 +1201,7 @@ namespace MeldaRo.ReportEngine.Extensions
             {
                 report = new XtraReport { };
                 report.Parameters.Clear();
-                AddXtraParams(report, "workbookId", string.Join(',', workbooks.ToArray()));
+                AddXtraParams(report, "workbookId", string.Join(',', workbooks));
                 AddXtraParams(report, "siteId", siteId);
                 AddXtraParams(report, "access", accessToken);
                 AddXtraParams(report, "transpose", string.IsNullOrEmpty(transpose) ? "0" : transpose);
@@ -1305,8 +1285,8 @@ namespace MeldaRo.ReportEngine.Extensions
                 string reportId = query.Get("reportId");
                 string transpose = query.Get("transpose");
                 string tabConfigId = query.Get("tabConfigId");
-                string username = query.Get(nameof(username).ToLower());
-                string contentUrl = query.Get(nameof(contentUrl).ToLower());
+                string username = query.Get("username");
+                string contentUrl = query.Get("contentUrl");
 
                 if (string.IsNullOrEmpty(reportId))
                 {
@@ -1359,10 +1339,10 @@ namespace MeldaRo.ReportEngine.Extensions
             {
                 if (!string.IsNullOrEmpty(culture) && culture.ToLower() != "default")
                 {
-                    var displayName = CultureInfo.GetCultureInfo(culture);
+                    var cultureInfo = CultureInfo.GetCultureInfo(culture);
                     reportCultures.Add(new ReportCultures()
                     {
-                        name = displayName.DisplayName,
+                        name = cultureInfo.DisplayName,
                         culture = culture
                     });
                 }

@@ -39,12 +39,11 @@ public class InstantReportWizardCustomizationService : ReportWizardCustomization
         {
             if (customreporttype == CustomReportType.InstantReport)
             {
-                var InstantReport = new InstantReport
+                return new InstantReport
                 {
                     Name = customWizardData.ReportTemplateID,
                     DisplayName = customWizardData.ReportTemplateID
                 };
-                return InstantReport;
             }
             if (customreporttype == CustomReportType.PPRReport)
             {
@@ -112,13 +111,11 @@ public class InstantReportWizardCustomizationService : ReportWizardCustomization
                     HorizontalContentSplitting = HorizontalContentSplitting.Smart
                 };
 
-                var cReportHeaderBand = new ReportHeaderBand();
                 var cDetailReportBand = new DetailReportBand();
                 var cDetailBand = new DetailBand();
                 cDetailBand.Name = "Detail";
 
-                // The cross-tab sits in a DetailBand inside a DetailReportBand. The
-                // ReportHeaderBand created above is never added to the report.
+                // The cross-tab sits in a DetailBand inside a DetailReportBand.
                 customCrossTabModel.Bands.Add(cDetailReportBand);
                 var crossTab = new XRCrossTab();
 

@@ -27,7 +27,7 @@ namespace MeldaRo.ReportEngine.Helpers
             {
                 Directory.CreateDirectory(reportPath);
             }
-            var opts2 = new ImageExportOptions()
+            var imageOptions = new ImageExportOptions()
             {
                 ExportMode = ImageExportMode.SingleFilePageByPage,
                 Format = System.Drawing.Imaging.ImageFormat.Png,
@@ -40,10 +40,10 @@ namespace MeldaRo.ReportEngine.Helpers
                 String path = String.Format("{0}\\{1}.png", reportPath, i);
 
                 // Page of the report.
-                opts2.PageRange = (i + 1).ToString();
+                imageOptions.PageRange = (i + 1).ToString();
 
                 // Export the report.
-                _report.ExportToImage(path, opts2);
+                _report.ExportToImage(path, imageOptions);
                 presentation.AddPage(path);
                 // The image is deleted right after AddPage, so AddPage must be done with the file
                 // by the time it returns.
@@ -69,7 +69,7 @@ namespace MeldaRo.ReportEngine.Helpers
                 {
                     Directory.CreateDirectory(reportPath);
                 }
-                var opts2 = new ImageExportOptions()
+                var imageOptions = new ImageExportOptions()
                 {
                     ExportMode = ImageExportMode.SingleFilePageByPage,
                     Format = System.Drawing.Imaging.ImageFormat.Png,
@@ -82,10 +82,10 @@ namespace MeldaRo.ReportEngine.Helpers
                     String path = String.Format("{0}\\{1}_{2}.png", reportPath, documentId, i);
 
                     // Page of the report.
-                    opts2.PageRange = (i + 1).ToString();
+                    imageOptions.PageRange = (i + 1).ToString();
 
                     // Export the report.
-                    report.ExportToImage(path, opts2);
+                    report.ExportToImage(path, imageOptions);
                     presentation.AddPage(path);
                     File.Delete(path);
 
@@ -122,8 +122,8 @@ namespace MeldaRo.ReportEngine.Helpers
 
         public void GeneratePowerPoint(XtraReport report)
         {
-            PowerPointGenerator excelGenerator = new PowerPointGenerator();
-            excelGenerator.GeneratePowerPoint(report, "input");
+            PowerPointGenerator powerPointGenerator = new PowerPointGenerator();
+            powerPointGenerator.GeneratePowerPoint(report, "input");
         }
         public void ReleaseObject(object obj)
         {
@@ -160,12 +160,10 @@ namespace MeldaRo.ReportEngine.Helpers
         {
             Random random = new Random();
             const string chars = "ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz0123456789";
-            var result = new string(
+            return new string(
                 Enumerable.Repeat(chars, length)
                           .Select(s => s[random.Next(s.Length)])
                           .ToArray());
-
-            return result;
         }
     }
 }
