@@ -20,18 +20,17 @@ namespace MeldaRo.WebApi.Controllers;
 [ApiController]
 public class ExportController : ControllerBase
 {
-    private ITableauFactoryService _hClient;
+    private ITableauFactoryService _tableauService;
     private TelreNix.DAC.Interface.IReportService _reportService;
     private IExportService _exportService;
     private readonly IWebHostEnvironment _webHostEnvironment;
     private readonly IConfiguration _config;
     private readonly MeldaRo.ReportEngine.Birt.Service.IReportService _birtReportService;
-    private string outputPath;
     private readonly IStorageService _storageService;
     private readonly ICustomLogger _logger;
 
     public ExportController(
-        ITableauFactoryService hclient,
+        ITableauFactoryService tableauService,
         TelreNix.DAC.Interface.IReportService reportService,
         IWebHostEnvironment webHostEnvironment,
         IExportService exportService,
@@ -40,7 +39,7 @@ public class ExportController : ControllerBase
         IStorageService storageService,
         ICustomLogger logger)
     {
-        _hClient = hclient;
+        _tableauService = tableauService;
         _reportService = reportService;
         _webHostEnvironment = webHostEnvironment;
         _exportService = exportService;
@@ -93,8 +92,8 @@ public class ExportController : ControllerBase
             List<string> workbookIds = reportItem.workbook_id.Split(",").ToList();
             foreach (string workbookId in workbookIds)
             {
-                WorkbookTsResponse result = await _hClient.WorkbookViews(workbookId, reportItem.site_id, access);
-                if (result is WorkbookTsResponse)
+                WorkbookTsResponse result = await _tableauService.WorkbookViews(workbookId, reportItem.site_id, access);
+                if (result != null)
                 {           
                     foreach (View view in result.Workbook.Views.View)
                     {    
@@ -106,7 +105,7 @@ public class ExportController : ControllerBase
                     throw new CustomExeption(StatusCodes.Status404NotFound, "Workbook Not Found");
                 }
             }
-            var previewData = new PreviewData(_hClient);
+            var previewData = new PreviewData(_tableauService);
             
             for (int i = 0; i < report.Parameters.Count; i++)
             {            
@@ -130,10 +129,9 @@ public class ExportController : ControllerBase
             #region Image Report
             
             if (imageColumns != null && 
-                imageColumns is not null &&
-                ((XRControl)report).AllControls<XRPictureBox>().ToList().Count > 0)
+                report.AllControls<XRPictureBox>().ToList().Count > 0)
             {
-                if (((XRControl)report).AllControls<XRPictureBox>().ToList().Where(x=>x.ExpressionBindings.Count>0).ToList().Count > 0)
+                if (report.AllControls<XRPictureBox>().ToList().Where(x=>x.ExpressionBindings.Count>0).ToList().Count > 0)
                 {
                 await previewData.LoadPictureBoxAsync(report, parameters, imageColumns, string.Empty);
 
@@ -144,7 +142,7 @@ public class ExportController : ControllerBase
 
             bool bindingsExists = false;
 
-            ((XRControl)report).AllControls<XRControl>().Where(x => x.GetType() != typeof(XRPictureBox)).ToList().ForEach(x =>
+            report.AllControls<XRControl>().Where(x => x.GetType() != typeof(XRPictureBox)).ToList().ForEach(x =>
             {
                 if (x.ExpressionBindings.Count > 0 || x.GetType() == typeof(XRChart))
                 {
@@ -154,8 +152,7 @@ public class ExportController : ControllerBase
 
             if (bindingsExists)
             {
-                var tupleData = await previewData.LoadReportDataAsyncV3(parameters, string.Empty);
-                Dictionary<string, Newtonsoft.Json.Linq.JArray> data = tupleData;
+                Dictionary<string, Newtonsoft.Json.Linq.JArray> data = await previewData.LoadReportDataAsyncV3(parameters, string.Empty);
                 if (data.Count > 0)
                 {
                     DevExpress.DataAccess.Json.JsonDataSource dataSource = new DevExpress.DataAccess.Json.JsonDataSource();
@@ -324,13 +321,12 @@ public class ExportController : ControllerBase
 
             Console.WriteLine($"Dynamic CSV: {isDynamicCSV}");
             string selectedColumns = reportRequest.SelectedColumns;
-            String[] temp = expectedContentUrlString.Split(";");
-            int imageCount = temp.Length;
+            int imageCount = expectedContentUrlString.Split(";").Length;
             Console.WriteLine($"imageCount : {imageCount}");
 
             Console.WriteLine($"ImageUrlString.length() : {expectedContentUrlString.Length}");
 
-            var reportParams = new Dictionary<string, string>
+            reportsParams = new Dictionary<string, string>
             {
                 { ReportConstants.SERVER, reportRequest.BaseUrl },
                 { ReportConstants.APIVERSION, reportRequest.ApiVersion },
@@ -364,8 +360,7 @@ public class ExportController : ControllerBase
                 { ReportConstants.SITEID, reportItem.site_id },
                 { ReportConstants.CULTURE, reportRequest.culture }
             };
-            reportsParams = reportParams;
-            Console.WriteLine("generateTxtEnabled :: " +reportParams["generateTxtEnabled"]);
+            Console.WriteLine("generateTxtEnabled :: " +reportsParams["generateTxtEnabled"]);
             if (!string.IsNullOrEmpty(expectedContentUrlString))
             {
                 string baseURL = reportRequest.BaseUrl;
