@@ -10,4 +10,4 @@ VALUES ('http://127.0.0.1:5101', 'Tableau', '3.4', 'admin', 'admin', true, '', '
 INSERT INTO ppserver."StorageConfig" ("ReportsOutputPath", "EnvironmentType", status) VALUES (:'out', 'local', true);
 SQL
 fi
-dotnet run --no-build --project 003_MeldaRoWebApiControllers --urls http://127.0.0.1:5000
+dotnet run --no-build --project MeldaRo.WebApi --urls http://127.0.0.1:5000

@@ -25,8 +25,8 @@ fi
 
 jar_classes=$(mktemp -d)
 javac -d "$jar_classes" stubs/PasswordUtility/PasswordUtility.java
-mkdir -p 003_MeldaRoWebApiControllers/Assets/Jar
-jar cfe 003_MeldaRoWebApiControllers/Assets/Jar/PasswordUtility.jar PasswordUtility -C "$jar_classes" .
+mkdir -p MeldaRo.WebApi/Assets/Jar
+jar cfe MeldaRo.WebApi/Assets/Jar/PasswordUtility.jar PasswordUtility -C "$jar_classes" .
 
 dotnet build MeldaRo.sln
 dotnet stubs/TableauServer/bin/Debug/net10.0/TableauServer.dll --contentRoot "$PWD/stubs/TableauServer" --urls http://127.0.0.1:5101 &
