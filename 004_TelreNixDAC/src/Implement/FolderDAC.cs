@@ -15,17 +15,17 @@ namespace TelreNix.DAC.Implement
             _dbContext = reportDbContext;
         }
 
-        public List<Folder> getFoldersbyTabUserName(string tabeUserName)
+        public List<Folder> getFoldersbyTabUserName(string tabUserName)
         {
-            return _dbContext.Folder.Where(x => x.CreateUser == tabeUserName).ToList();
+            return _dbContext.Folder.Where(x => x.CreateUser == tabUserName).ToList();
         }
         /// <summary>
         /// A null parId matches folders whose ParentFolderId is null. The user name must match
         /// CreateUser exactly.
         /// </summary>
-        public List<Folder> getFoldersbyTabUserAndParentId(string tabeUserName, long? parId)
+        public List<Folder> getFoldersbyTabUserAndParentId(string tabUserName, long? parId)
         {
-            return _dbContext.Folder.Where(x => x.CreateUser == tabeUserName && x.ParentFolderId == parId)
+            return _dbContext.Folder.Where(x => x.CreateUser == tabUserName && x.ParentFolderId == parId)
                 .ToList();
         }
     }

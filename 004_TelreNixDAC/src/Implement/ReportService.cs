@@ -13,7 +13,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Data;
 using System.ComponentModel.Design;
-using MeldaRo.Entities;
 
 namespace TelreNix.DAC.Implement
 {
@@ -35,41 +34,35 @@ namespace TelreNix.DAC.Implement
         /// </summary>
         public DxReports GetReportItem(string reportId)
         {
-            var response = _db.Reports.FirstOrDefault(x => x.id == reportId && x.deleted == false);
-            return response;
+            return _db.Reports.FirstOrDefault(x => x.id == reportId && x.deleted == false);
         }
 
         public async Task<DxReports> GetReportItemAsync(string reportId)
         {
-            var response = await _db.Reports.FirstOrDefaultAsync(x => x.id == reportId && x.deleted == false);
-            return response;
+            return await _db.Reports.FirstOrDefaultAsync(x => x.id == reportId && x.deleted == false);
         }
 
         public DxReports GetReportItemByName(string reportName)
         {
             // Names compare case-insensitively by lowercasing both sides.
-            var response = _db.Reports.FirstOrDefault(x => x.name.ToLower() == reportName.ToLower() && x.deleted == false);
-            return response;
+            return _db.Reports.FirstOrDefault(x => x.name.ToLower() == reportName.ToLower() && x.deleted == false);
         }
 
         public async Task<DxReports> GetReportItemByNameAsync(string reportName)
         {
-            var response = await _db.Reports.FirstOrDefaultAsync(x => x.name.ToLower() == reportName.ToLower() && x.deleted == false);
-            return response;
+            return await _db.Reports.FirstOrDefaultAsync(x => x.name.ToLower() == reportName.ToLower() && x.deleted == false);
         }
 
         public Templates GetReportTemplateByName(string reportName)
         {
             // Template names match exactly, unlike report names. AsNoTracking means changes to the
             // returned entity are not saved by a later SaveChanges.
-            Templates response = _db.Templates.AsNoTracking().FirstOrDefault(x => x.name == reportName);
-            return response;
+            return _db.Templates.AsNoTracking().FirstOrDefault(x => x.name == reportName);
         }
 
         public async Task<Templates> GetReportTemplateByNameAsync(string reportName)
         {
-            Templates response = await _db.Templates.AsNoTracking().FirstOrDefaultAsync(x => x.name == reportName);
-            return response;
+            return await _db.Templates.AsNoTracking().FirstOrDefaultAsync(x => x.name == reportName);
         }
 
         public void SaveReport(ReportModel report)
@@ -88,18 +81,18 @@ namespace TelreNix.DAC.Implement
                     /** Already created duplicates are handled here by checking the existing sites Data 
                      **/
 
-                    Sites existingSites = null;
+                    Sites existingSite = null;
                     long existingSiteId = 0;
 
                     // Search for existing site by content_url and tab_config_id
-                    existingSites = _db.Sites.FirstOrDefault(x =>
+                    existingSite = _db.Sites.FirstOrDefault(x =>
                     x.content_url == (report.content_url.ToUpper().Equals("DEFAULT") ? "" : report.content_url) &&
                     x.tab_config_id == report.tab_config_id);
 
-                    if (existingSites == null)
+                    if (existingSite == null)
                     {
                         // Create new site if not found
-                        existingSites = new Sites
+                        existingSite = new Sites
                         {
                             name = report.content_url,
                             content_url = report.content_url.ToUpper().Equals("DEFAULT") ? "" : report.content_url,
@@ -110,16 +103,16 @@ namespace TelreNix.DAC.Implement
                             updated_by = report.created_by,
                             updated_date = report.created_at
                         };
-                        _db.Sites.Add(existingSites);
+                        _db.Sites.Add(existingSite);
                         // SaveChanges runs here so the database assigns the site id before the
                         // mapping row below needs it.
                         _db.SaveChanges();
-                        existingSiteId = existingSites.id;
+                        existingSiteId = existingSite.id;
                     }
                     else
                     {
                         // Site exists, get its ID for further processing
-                        existingSiteId = existingSites.id;
+                        existingSiteId = existingSite.id;
                     }
 
                     // Either branch above leaves a database-assigned id, which is greater than
@@ -345,8 +338,7 @@ namespace TelreNix.DAC.Implement
                 {
                     // Read-modify-write on the tracked entity. Returns 1 after the increment is
                     // saved, and -1 when no config matches.
-                    long runs = config.runs;
-                    config.runs = runs + 1;
+                    config.runs = config.runs + 1;
                     _db.SaveChanges();
                     return 1;
                 }
@@ -360,12 +352,10 @@ namespace TelreNix.DAC.Implement
         }
         public int UpdateConfigStatus(long config_id, int status)
         {
-            var currentDate = DateTime.Now;
             var config = _db.Configure.SingleOrDefault(x => x.config_id == config_id);
             if (config != null)
             {
                 config.status = status;
-                var timeSpan = config.end_time;
                 // Status 4 also clears next_time. Every other status leaves next_time as it was.
                 if (config.status == 4)
                     config.next_time = null;
@@ -383,8 +373,7 @@ namespace TelreNix.DAC.Implement
             {
                 // First throws when no row matches. The catch turns that, and any other failure,
                 // into a null return.
-                var configure = _db.Configure.First(x => x.config_id == (config_id));
-                return (configure);
+                return _db.Configure.First(x => x.config_id == config_id);
             }
             catch (Exception e)
             {
@@ -558,7 +547,7 @@ namespace TelreNix.DAC.Implement
                         Data["sftpEnabled"] = config.sftp_enabled.ToString();
                         Data["customTimestampEnabled"] = (config.is_customreport_timestamp_enabled ?? false).ToString();
                         // A null delimiter falls back to a comma.
-                        string dynamic_csv_delimiter = config.dynamic_csv_delimiter != null? (string)config.dynamic_csv_delimiter : ",";
+                        string dynamic_csv_delimiter = config.dynamic_csv_delimiter != null? config.dynamic_csv_delimiter : ",";
                         Data["customReportName"] = config.custom_report_name != null? config.custom_report_name : "" ;
                         Data["dateFormat"] = config.date_format;
                         Data["generateTxtEnabled"] = (config.is_generate_txt_enabled ?? false).ToString();
@@ -638,7 +627,7 @@ namespace TelreNix.DAC.Implement
 
             // True only for an active job that also has at least one report_burst_configure_table
             // row for its config_id.
-            var list = _db.report_burst_configure_table.Where(x => x.config_id == Convert.ToInt64(job.config_id)).ToList();
+            var list = _db.report_burst_configure_table.Where(x => x.config_id == job.config_id).ToList();
             if (list != null && list.Any())
             {
                 return true;

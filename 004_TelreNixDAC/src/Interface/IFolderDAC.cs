@@ -8,7 +8,7 @@ namespace TelreNix.DAC.Interface
     /// </summary>
     public interface IFolderDAC
     {
-        public List<Folder> getFoldersbyTabUserName(string tabeUserName);
-        public List<Folder> getFoldersbyTabUserAndParentId(string tabeUserName, long? parId);
+        public List<Folder> getFoldersbyTabUserName(string tabUserName);
+        public List<Folder> getFoldersbyTabUserAndParentId(string tabUserName, long? parId);
     }
 }
