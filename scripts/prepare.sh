@@ -1,6 +1,6 @@
 # Sourced by test.sh and start.sh: installs what is missing (PostgreSQL, a JDK), starts
 # PostgreSQL, creates the database $DB (owner meldaro, password meldaro, on 127.0.0.1) from
-# 004_TelreNixDAC/schema.sql when it is missing, or afresh when FRESH=1 (NEW_DATABASE=1 then),
+# TelreNix.DAC/schema.sql when it is missing, or afresh when FRESH=1 (NEW_DATABASE=1 then),
 # builds the password utility stand-in's jar and the solution, and starts the Tableau Server
 # stand-in on 127.0.0.1:5101 and the delivery stand-in on 127.0.0.1:5102 (outbox: outbox/).
 # Both stand-ins stop when the calling script exits.
@@ -19,7 +19,7 @@ SELECT 'CREATE ROLE meldaro LOGIN PASSWORD ''meldaro''' WHERE NOT EXISTS (SELECT
 DROP DATABASE IF EXISTS :"db";
 CREATE DATABASE :"db" OWNER meldaro;
 SQL
-  PGPASSWORD=meldaro psql -q -h 127.0.0.1 -U meldaro -d "$DB" -v ON_ERROR_STOP=1 -f 004_TelreNixDAC/schema.sql
+  PGPASSWORD=meldaro psql -q -h 127.0.0.1 -U meldaro -d "$DB" -v ON_ERROR_STOP=1 -f TelreNix.DAC/schema.sql
   NEW_DATABASE=1
 fi
 
