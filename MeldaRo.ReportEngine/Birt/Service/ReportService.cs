@@ -15,7 +15,7 @@ using MeldaRo.Entities.Interface;
 using MeldaRo.ReportEngine.Birt.Engine;
 using MeldaRo.ReportEngine.Birt.Utility;
 using MeldaRo.TableauEngine.Interface;
-using ReportServiceHTTP = TelreNix.DAC.Interface.IReportService;
+using DbReportService = TelreNix.DAC.Interface.IReportService;
 
 namespace MeldaRo.ReportEngine.Birt.Service
 {
@@ -26,7 +26,7 @@ namespace MeldaRo.ReportEngine.Birt.Service
         private TelreNix.DAC.Interface.IExportService _exportService;
         private ITableauFactoryService _tableauService;
         private IRepositoryService _repositoryService;
-        private ReportServiceHTTP _dbReportService;
+        private DbReportService _dbReportService;
         private IReportEngineCore _reportEngineCore;
         private TelreNix.DAC.Interface.IMailTableDAC _mailTableDAC;
         private List<(int, Dictionary<string, string>, Dictionary<string, string>)> rootData;
@@ -58,7 +58,7 @@ namespace MeldaRo.ReportEngine.Birt.Service
             TelreNix.DAC.Interface.IExportService exportService,
             ITableauFactoryService tableauService,
             IRepositoryService repositoryService,
-            ReportServiceHTTP dbReportService,
+            DbReportService dbReportService,
             IReportEngineCore reportEngineCore,
             ICustomLogger logger,
             TelreNix.DAC.Interface.IPATUserDAC patUserDAC)
