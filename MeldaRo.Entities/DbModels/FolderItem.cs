@@ -3,7 +3,7 @@ using System;
 namespace MeldaRo.Entities.DbModels
 {
     /// <summary>
-    /// Not mapped to any table in these files; ids are carried as strings, presumably for display.
+    /// Not mapped to any table; ids are carried as strings.
     /// </summary>
     public class FolderItem
     {

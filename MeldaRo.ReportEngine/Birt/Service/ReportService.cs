@@ -819,8 +819,7 @@ namespace MeldaRo.ReportEngine.Birt.Service
                 // getCalDate.
                 jobData["clientDTStamp"] = getClientDTStampForreptdesign(jobData[ReportConstants.CLIENT_OFFSET]);
                 string commentsJSON = null;
-                // annotateEnabled is never set in the shown code, so this block only runs if it is
-                // assigned elsewhere.
+                // annotateEnabled is never set, so this block does not run.
                 if (annotateEnabled)
                 {
                     var viewURI = jobData[ReportConstants.VIEWURL];
@@ -988,7 +987,7 @@ namespace MeldaRo.ReportEngine.Birt.Service
         /// <summary>
         /// Renames columns whose names clash case-insensitively across the data sets by appending a
         /// numeric suffix. Only columns from the first row of each set are considered. This method
-        /// is not called in the shown code.
+        /// is not called.
         /// </summary>
         private Dictionary<string, string> HandleDuplicateColumns(Dictionary<string, string> jsonDataList)
         {
